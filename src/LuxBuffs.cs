@@ -1,6 +1,8 @@
 using LuxMod.Modules;
+using R2API;
 using RoR2;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace LuxMod.Survivors.Lux
 {

@@ -5,11 +5,20 @@ using RoR2;
 namespace LuxMod.Survivors.Lux.Components
 {
     // Conforms a banded mesh plane to the terrain under the beam's muzzle→impact span.
+    //
+    // The damaged ground under Final Spark: a flat strip down the beam's line, laid onto
+    // the ground beneath it.
+    //
+    // The geometry is owned here rather than by its particle system: a grid of vertices,
+    // each height-matched to the ground and lifted a fixed height above it, handed to the
+    // particle renderer as its mesh.
     public class LuxGroundBurn : MonoBehaviour
     {
         /// <summary>
         /// Width and length are in local units. The strip is centred on this transform, so the
         /// default length of 36 spans −18 to +18 along local z.
+        /// Width and length are in world metres, applied in this object's local space before
+        /// snapping to the beam line.
         /// </summary>
         public float width = 3.6f;
         public float length = 36f;
@@ -27,6 +36,8 @@ namespace LuxMod.Survivors.Lux.Components
 
         private Mesh mesh;
 
+        // Called by the cast the moment the beam fires, once the beam's exact world line
+        // is known.
         /// <summary>
         /// beamDirection is the full muzzle→impact offset, not a unit vector. Its horizontal length
         /// is the beam length and its y is the total rise. Example: start y 10, direction (30, −6,
@@ -43,11 +54,13 @@ namespace LuxMod.Survivors.Lux.Components
             float beamLength = heading.magnitude;
             // A near-vertical aim leaves almost no heading, so the strip uses this transform's
             // forward and the beam height stays at beamStart.y.
+            // When the beam's horizontal part is under 0.05 the strip uses its own facing.
             Vector3 forward = beamLength > 0.05f ? heading / beamLength : transform.forward;
             Vector3 right = Vector3.Cross(Vector3.up, forward).normalized;
 
             // Two vertices per row, indexed row × 2 + side. With 24 segments that gives 25 rows
             // and 50 vertices.
+            // Two vertices per column; with 24 segments that is 25 columns and 50 vertices.
             int rows = segments + 1;
             var verts = new Vector3[rows * 2];
             var uvs = new Vector2[rows * 2];
@@ -56,14 +69,22 @@ namespace LuxMod.Survivors.Lux.Components
 
             for (int i = 0; i < rows; i++)
             {
+                // t runs from 0 to 1, so columns span from -length/2 to +length/2 around the
+                // object.
                 float t = (float)i / segments;
 
                 // Local position along the strip, then projected onto the beam's horizontal line.
+                // Along the shot line: centre of each column.
                 Vector3 centreline = transform.TransformPoint(new Vector3(0f, 0f, (t - 0.5f) * length));
+                // Ride the beam's line exactly — everything sits over the laser column no
+                // matter how far off the aim the system's own facing ended up.
                 centreline -= right * Vector3.Dot(centreline - beamStart, right);
 
                 // Beam height here, interpolated along the beam direction.
+                // Points behind the beam start are clamped to its start height.
                 float alongBeam = Mathf.Max(0f, Vector3.Dot(centreline - beamStart, forward));
+                // Beam height at this distance: rise per horizontal metre times horizontal
+                // distance. Example: direction y -0.2 with flat 0.98, 10m out, drops about 2.04m.
                 float beamHeight = beamLength > 0.05f
                     ? beamStart.y + beamDirection.y * (alongBeam / beamLength)
                     : beamStart.y;
@@ -97,6 +118,7 @@ namespace LuxMod.Survivors.Lux.Components
                 tris.Add(a); tris.Add(c); tris.Add(d);
             }
 
+            // The mesh is reused across calls and destroyed with the component.
             if (!mesh)
             {
                 mesh = new Mesh { name = "lux_vfx_ground_burn" };
@@ -114,11 +136,15 @@ namespace LuxMod.Survivors.Lux.Components
 
         // Nearest world surface under a point: cast down from just above the beam first, then
         // from well above it.
+        // Top surface over a point: down from just above the beam's height first, otherwise
+        // down from well above it (hills can stand taller than the cast ray).
         private static bool GroundHeight(Vector3 point, float beamY, out float height)
         {
             int layerMask = LayerIndex.world.mask;
             // The first cast finds ground up to 79 below the beam. The second starts 60 above it,
             // which catches ground that rises above the beam.
+            // Second ray starts 60m above the beam and reaches 80m below it, so it covers ground
+            // the first ray misses.
             if (Physics.Raycast(new Vector3(point.x, beamY + 1f, point.z), Vector3.down, out RaycastHit hit, 80f, layerMask, QueryTriggerInteraction.Ignore)
                 || Physics.Raycast(new Vector3(point.x, beamY + 60f, point.z), Vector3.down, out hit, 140f, layerMask, QueryTriggerInteraction.Ignore))
             {

@@ -1,3 +1,4 @@
+using LuxMod.Survivors.Lux;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -6,6 +7,10 @@ namespace LuxMod.Survivors.Lux.Components
 {
     // A skill hit leaves a mark on the victim; a later hit from a different skill consumes it
     // into a burst on the victim. Each hit then lays its own mark.
+    /// <summary>
+    /// Server-side mark-and-burst: a skill hit marks the foe, and a later hit from a different skill
+    /// slot by the same attacker bursts the mark.
+    /// </summary>
     public static class LuxIllumination
     {
         public static void Init()
@@ -22,12 +27,16 @@ namespace LuxMod.Survivors.Lux.Components
             CharacterBody attacker = report.attackerBody;
             CharacterBody victim = report.victimBody;
             if (!attacker || !victim || !victim.healthComponent || !victim.healthComponent.alive) return;
+            // Only attackers carrying a singularity tracker mark foes, and same-team hits are skipped
+            // unless either side lacks a team component.
             if (!attacker.GetComponent<LuxSingularityTracker>()) return; // only Lux hits count
             // Allies are never marked.
             if (victim.teamComponent && attacker.teamComponent && victim.teamComponent.teamIndex == attacker.teamComponent.teamIndex) return;
 
             // Only skill hits count; the burst dealt below carries no skill source, so it neither
             // reads nor lays a mark.
+            // Keeps only the four skill-slot bits, so item procs and other untagged damage never
+            // mark or burst.
             DamageSource source = report.damageInfo.damageType.damageSource
                 & (DamageSource.Primary | DamageSource.Secondary | DamageSource.Utility | DamageSource.Special);
             if (source == DamageSource.NoneSpecified) return;
@@ -41,11 +50,15 @@ namespace LuxMod.Survivors.Lux.Components
             if (marks.TryGet(attacker.gameObject, out DamageSource stored) && stored != source)
             {
                 // Cleared before the burst so the mark is consumed exactly once.
+                // The mark is removed before dealing damage so the burst cannot count as a marked hit
+                // again.
                 marks.Clear(attacker.gameObject);
                 Detonate(attacker, victim, report.damageInfo);
             }
 
             // The burst may kill, and a dead body gets no new mark.
+            // The burst may have killed the victim, and marking a dead body would spawn a
+            // stray mark effect.
             if (victim.healthComponent.alive) ApplyMark(attacker, victim, marks, source);
         }
 
@@ -110,6 +123,8 @@ namespace LuxMod.Survivors.Lux.Components
 
             victim.healthComponent.TakeDamage(damage);
             // TakeDamage alone does not run on-hit item effects. These two calls do.
+            // TakeDamage alone does not run on-hit items; these calls give the burst the same procs as
+            // a normal hit.
             GlobalEventManager.instance.OnHitEnemy(damage, victim.gameObject);
             GlobalEventManager.instance.OnHitAll(damage, victim.gameObject);
 

@@ -1,14 +1,18 @@
+using System;
 using System.Collections.Generic;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
 using UnityEngine.Networking;
+using Object = UnityEngine.Object;
 
 namespace LuxMod.Survivors.Lux.Components
 {
     /// <summary>
     /// Server-side swept hit test. Each physics step sweeps from the last position to the current
     /// one, hits up to maxTargets distinct bodies and stops at world geometry.
+    /// Server-driven bolt that sweeps from its last to its current position each step, so fast movement
+    /// cannot tunnel past targets.
     /// </summary>
     [RequireComponent(typeof(ProjectileController))]
     public class LuxLightBindingProjectile : MonoBehaviour
@@ -58,6 +62,8 @@ namespace LuxMod.Survivors.Lux.Components
                 float sweepDistance = segmentLength;
                 // World contact uses a quarter of the radius (0.3 for 1.2), so the bolt grazes
                 // past walls that the full-radius enemy sweep would touch.
+                // A thin world cast, a quarter of the radius, limits the entity sweep to before the
+                // wall, so foes behind walls are not hit.
                 bool worldHit = Physics.SphereCast(lastPosition, radius * 0.25f, direction, out RaycastHit worldHitInfo, segmentLength, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
                 if (worldHit)
                 {
@@ -68,6 +74,8 @@ namespace LuxMod.Survivors.Lux.Components
                 RaycastHit[] hits = Physics.SphereCastAll(lastPosition, radius, direction, sweepDistance, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide);
                 // SphereCastAll returns hits in no set order. Sorting makes the nearest bodies
                 // along the path the ones chosen.
+                // SphereCastAll returns hits in no set order; sorting makes maxTargets take the
+                // nearest foes along the path.
                 System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
                 foreach (RaycastHit hit in hits)
@@ -81,6 +89,8 @@ namespace LuxMod.Survivors.Lux.Components
                     HealthComponent healthComponent = hurtBox.healthComponent;
                     // hitTargets holds each body once across frames, so a body with several
                     // hurtboxes counts once.
+                    // Each health component is hit once, and the owner and blocked friendly targets
+                    // are skipped.
                     if (!healthComponent || !healthComponent.alive || hitTargets.Contains(healthComponent))
                     {
                         continue;
@@ -99,10 +109,14 @@ namespace LuxMod.Survivors.Lux.Components
                     hitTargets.Add(healthComponent);
                     // Colliders already overlapping at the sweep start report distance 0 and no
                     // usable point, so the hurtbox position is used instead.
+                    // A zero distance means the sphere started overlapping, where the hit point is
+                    // not usable, so the hurtbox position is taken instead.
                     Vector3 hitPoint = hit.distance > 0f ? hit.point : hurtBox.transform.position;
                     HitTarget(healthComponent, hitPoint, direction);
                     // On the last allowed target the bolt ends here, and any world impact this
                     // step spawns no effect.
+                    // The bolt is destroyed at the cap; with the default of 2 it roots at most two
+                    // foes.
                     if (hitTargets.Count >= maxTargets)
                     {
                         Destroy(gameObject);
@@ -126,6 +140,7 @@ namespace LuxMod.Survivors.Lux.Components
                 }
             }
 
+            // Only moved forward after a full sweep, so the next step starts where this one ended.
             lastPosition = currentPosition;
         }
 
@@ -152,6 +167,7 @@ namespace LuxMod.Survivors.Lux.Components
             GlobalEventManager.instance.OnHitAll(damageInfo, healthComponent.gameObject);
 
             CharacterBody body = healthComponent.body;
+            // A foe killed by the hit gets no root or effect.
             if (!body || !healthComponent.alive)
             {
                 return;

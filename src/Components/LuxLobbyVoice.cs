@@ -1,12 +1,21 @@
-namespace LuxMod.Survivors.Lux.Components
+using RoR2;
+using UnityEngine;
+
+namespace LuxMod.Survivors.Lux.Components;
+
+/// <summary>
+/// Plays its sound each time the object is enabled.
+/// </summary>
+public class LuxLobbyVoice : MonoBehaviour
 {
-    public class LuxLobbyVoice : UnityEngine.MonoBehaviour
-    {
-        public string soundString = "Play_Lux_vo_Move2DFirst";
-        void OnEnable()
-        {
-            // Plays on every enable. An empty string plays nothing.
-            if (!string.IsNullOrEmpty(soundString)) RoR2.Util.PlaySound(soundString, gameObject);
-        }
-    }
+	public string soundString = "Play_Lux_vo_Move2DFirst";
+
+	private void OnEnable()
+	{
+		// Plays on every enable. An empty string plays nothing.
+		if (!string.IsNullOrEmpty(soundString))
+		{
+			Util.PlaySound(soundString, ((Component)this).gameObject);
+		}
+	}
 }

@@ -1,7 +1,9 @@
+using System;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
 using UnityEngine.Networking;
+using Object = UnityEngine.Object;
 
 namespace LuxMod.Survivors.Lux.Components
 {
@@ -9,6 +11,7 @@ namespace LuxMod.Survivors.Lux.Components
     /// Flies to a landing point, hovers for zoneDuration slowing enemies every slowInterval, then
     /// blasts. Only the server's orb slows or detonates. The owner's predicted copy flies the same
     /// path, then glides onto the server's orb.
+    /// Zone that flies to a landing point, hovers, slows enemies and bursts on expiry or when recast.
     /// </summary>
     [RequireComponent(typeof(ProjectileController))]
     public class LuxLucentSingularityProjectile : MonoBehaviour, IProjectilePredictionHandoff
@@ -68,6 +71,8 @@ namespace LuxMod.Survivors.Lux.Components
             {
                 tracker = controller.owner.GetComponent<LuxSingularityTracker>();
                 // The owner's tracker sees every live orb until OnDestroy unregisters it.
+                // Registering with the owner's tracker is what lets a recast detonate this zone
+                // instead of firing a new one.
                 if (tracker) tracker.Register(this);
             }
 
@@ -90,6 +95,8 @@ namespace LuxMod.Survivors.Lux.Components
             // Lands at full range when nothing is in the way.
             Vector3 landing = origin + direction * maxRange;
 
+            // Looks for the first world or entity hit along the aim, ignoring the owner's own
+            // hurtboxes.
             RaycastHit[] hits = Physics.RaycastAll(origin, direction, maxRange, LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Ignore);
             // RaycastAll is unordered. Sorting makes the first non-owner hit the landing point.
             System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
@@ -114,6 +121,8 @@ namespace LuxMod.Survivors.Lux.Components
         {
             // Casts 0.5 above the point and reaches 3.8 down, so ground up to 3.3 below lifts the
             // point to 1.8 above it. Farther ground leaves the point where it is.
+            // Casts from 0.5 above the point down to hoverHeight + 2, so the zone hovers over nearby
+            // floor and stays put over deep drops.
             if (Physics.Raycast(point + Vector3.up * 0.5f, Vector3.down, out RaycastHit downHit, hoverHeight + 2f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 return downHit.point + Vector3.up * hoverHeight;
@@ -165,6 +174,8 @@ namespace LuxMod.Survivors.Lux.Components
                 Vector3 direction = distance > 0.001f ? to / distance : transform.forward;
 
                 // The ray covers only this step. On a wall the orb lands 0.3 off the surface.
+                // The cast is capped to this step's travel so the zone lands just off the wall it
+                // would have crossed.
                 if (Physics.Raycast(position, direction, out RaycastHit sweep, Mathf.Min(step, distance), LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 {
                     Land(HoverAboveGround(sweep.point + sweep.normal * 0.3f));
@@ -188,6 +199,8 @@ namespace LuxMod.Survivors.Lux.Components
                 zoneAge += dt;
                 slowTimer -= dt;
                 // slowTimer starts at 0, so the first slow lands on the step after landing.
+                // The timer starts at zero, so the first slow is applied on the first step after
+                // landing.
                 if (slowTimer <= 0f)
                 {
                     slowTimer = slowInterval;
@@ -247,12 +260,14 @@ namespace LuxMod.Survivors.Lux.Components
             landed = true;
             rigidBody.velocity = Vector3.zero;
             // Kinematic so physics cannot move it while it hovers.
+            // Kinematic so physics cannot push the landed zone away.
             rigidBody.isKinematic = true;
             rigidBody.position = point;
             transform.position = point;
 
             // Stand upright rather than keeping the aim pitch. Yaw kept so it faces the way it
             // was fired.
+            // Keeps only the yaw, so the landed zone sits level.
             Vector3 flat = Vector3.ProjectOnPlane(transform.forward, Vector3.up);
             transform.rotation = flat.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(flat) : Quaternion.identity;
         }
@@ -285,6 +300,9 @@ namespace LuxMod.Survivors.Lux.Components
         }
 
         // Server side: detonates the orb on request.
+        /// <summary>
+        /// Ignored on clients; detonation is server-only.
+        /// </summary>
         public void RequestDetonate()
         {
             if (!NetworkServer.active) return;
@@ -294,6 +312,7 @@ namespace LuxMod.Survivors.Lux.Components
         private void Detonate()
         {
             // Zone end and a request can both arrive, but the orb blasts once.
+            // Guard so the expiry and a recast in the same step cannot burst twice.
             if (detonated) return;
             detonated = true;
 

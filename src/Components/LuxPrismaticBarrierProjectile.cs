@@ -10,6 +10,7 @@ namespace LuxMod.Survivors.Lux.Components
     /// Flies forward until it hits world geometry or reaches maxDistance, then homes on its owner.
     /// On the server it shields allies every tick and once more on arrival. It runs only on the
     /// server or as the client's prediction copy.
+    /// Orb that flies out, returns to its owner and gives barrier to allies it passes on each leg.
     /// </summary>
     [RequireComponent(typeof(ProjectileController))]
     public class LuxPrismaticBarrierProjectile : MonoBehaviour, IProjectilePredictionHandoff
@@ -74,6 +75,8 @@ namespace LuxMod.Survivors.Lux.Components
                 // that is 1.5 units.
                 bool hitWall = Physics.Raycast(pos, moveDir, speed * dt + 0.5f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
                 // Compared squared to avoid a square root. With maxDistance 30, the limit is 900.
+                // A wall just ahead or reaching maxDistance turns it back; the set is cleared so
+                // allies can be shielded again on the way back.
                 bool tooFar = (pos - startPosition).sqrMagnitude >= maxDistance * maxDistance;
                 if (hitWall || tooFar)
                 {
@@ -89,6 +92,8 @@ namespace LuxMod.Survivors.Lux.Components
                 // Return timeout is 3*maxDistance/speed + 2. With the defaults, 3*30/50 + 2 = 3.8
                 // s, which comes before MaxLifetime. Mathf.Max keeps a zero speed from dividing by
                 // zero.
+                // Timeout is 3 × 30 / 50 + 2 = 3.8 seconds by default, or immediately if the owner is
+                // gone.
                 if (!ownerBody || age > 3f * maxDistance / Mathf.Max(speed, 1f) + 2f)
                 {
                     Destroy(gameObject); // owner is gone or the return timing ran out
@@ -108,6 +113,7 @@ namespace LuxMod.Survivors.Lux.Components
                         {
                             // Allies already shielded on this pass are skipped by
                             // shieldedThisPass.
+                            // Final pass at arrival; the owner itself is always excluded.
                             ShieldAlliesAround(pos, owner);
                         }
                     }

@@ -6,6 +6,7 @@ namespace LuxMod.Survivors.Lux.Components
     /// <summary>
     /// Root effect. Destroys itself on the spot when the entangled target dies, and a newly attached
     /// instance stops and clears the particles of earlier instances on the same target.
+    /// Keeps one root effect per parent and clears them when the target dies.
     /// </summary>
     public class LuxRootEffectReplacer : MonoBehaviour
     {
@@ -55,6 +56,7 @@ namespace LuxMod.Survivors.Lux.Components
             {
                 // Only direct children of the same parent count, and only those that have already
                 // run their own check.
+                // Older siblings are the ones cleared, so the newest root effect stays visible.
                 if (sibling == this || !sibling.checkedSiblings || sibling.transform.parent != parent)
                 {
                     continue;
@@ -64,11 +66,16 @@ namespace LuxMod.Survivors.Lux.Components
                 {
                     // Only the particles stop. The older instance stays and still destroys itself
                     // on target death.
+                    // StopEmittingAndClear removes particles already emitted, not just new
+                    // emission.
                     particleSystem.Stop(false, ParticleSystemStopBehavior.StopEmittingAndClear);
                 }
             }
         }
 
+        /// <summary>
+        /// A missing body or health component counts as alive, so effects are not cleared early.
+        /// </summary>
         public static bool TargetDied(CharacterBody body)
         {
             // False without a body or health component, so an unresolved target keeps the effect

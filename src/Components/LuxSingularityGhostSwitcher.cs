@@ -5,6 +5,8 @@ namespace LuxMod.Survivors.Lux.Components
     /// <summary>
     /// Singularity ghost: keeps the hover/detonation part off while flying and switches it on once the
     /// projectile has been still for a moment after travelling, or after a timeout if it never moved.
+    /// Enables the zone visual when the projectile ghost settles after moving, or after 0.6 seconds if
+    /// it barely moves.
     /// </summary>
     public class LuxSingularityGhostSwitcher : MonoBehaviour
     {
@@ -50,6 +52,7 @@ namespace LuxMod.Survivors.Lux.Components
             age += Time.deltaTime;
             travelled += moved;
             // Moving under 0.01 in a frame counts as still. Any larger move restarts the timer.
+            // Any frame with movement of 0.01 or more resets the stillness count.
             stillTime = moved < 0.01f ? stillTime + Time.deltaTime : 0f;
 
             bool hasTravelled = travelled > 0.5f;

@@ -8,6 +8,7 @@ namespace LuxMod.Survivors.Lux.Components
     /// <summary>
     /// On the body. Tracks the player's active singularities so the secondary skill can flip into a
     /// "detonate" prompt while one is up.
+    /// Tracks the owner's live singularities; destroyed entries are pruned when they are read.
     /// </summary>
     public class LuxSingularityTracker : MonoBehaviour
     {
@@ -80,6 +81,7 @@ namespace LuxMod.Survivors.Lux.Components
 
             bool found = false;
             // Iterates a copy, so the list may change while singularities are asked to detonate.
+            // A copy, since detonation destroys projectiles whose removal changes the list.
             foreach (var singularity in active.ToArray())
             {
                 if (singularity)
