@@ -136,6 +136,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Takes an object out of the scene, as a prefab: it gets no more callbacks, and
+        /// Instantiate makes live copies of it.</summary>
+        public static GameObject MakePrefab(GameObject go)
+        {
+            bool wasLive = go.IsLive;
+            go.transform.parent?.children.Remove(go.transform);
+            go.transform.DetachSilently();
+            SetSceneMembership(go, false);
+            ActiveChanged(go, wasLive);
+            return go;
+        }
+
         internal static void SetSceneMembership(GameObject go, bool inScene)
         {
             foreach (var g in Hierarchy(go)) g.inScene = inScene;

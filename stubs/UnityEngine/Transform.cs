@@ -81,6 +81,8 @@ namespace UnityEngine
             Engine.SetSceneMembership(gameObject, p.gameObject.inScene);
         }
 
+        internal void DetachSilently() => parentTransform = null;
+
         private static float Div(float a, float b) => b == 0f ? a : a / b;
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
