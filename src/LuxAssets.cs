@@ -68,6 +68,7 @@ namespace LuxMod.Survivors.Lux
                );
 
                 illuminationPopEffect.GetComponent<RoR2.EffectComponent>().applyScale = true;
+                illuminationPopEffect.AddComponent<Components.LuxIlluminationPopVisual>();
 
                 SetEffectLifetime(illuminationPopEffect);
             }

@@ -57,6 +57,13 @@ namespace LuxMod.Survivors.Lux
         /// "25%".
         /// </summary>
         public static float prismaticBarrierFraction { get { return LuxConfig.prismaticBarrierAmount.Value; } }
+        public static float prismaticBarrierSpeedBoost { get { return LuxConfig.prismaticBarrierSpeedBoost.Value; } }
+
+        // Allies get the same barrier as the caster: a fraction of her full combined health.
+        public static float BarrierAmount(RoR2.HealthComponent health, float fraction)
+        {
+            return health ? health.fullCombinedHealth * fraction : 0f;
+        }
         public const string prismaticBarrierCastSound = "Play_Lux_sfx_PrismaticWave_OnCast";
         public const string prismaticBarrierVoice = "Play_Lux_vo_Spell3DWCast";
         public const string prismaticBarrierShieldSound = "Play_Lux_sfx_PrismaticWaveShield_buffactivate";

@@ -29,6 +29,22 @@ namespace LuxMod.Survivors.Lux.Components
 
         public void Clear(GameObject owner) => entries.RemoveAll(e => e.owner == owner);
 
+        // True only for a live, unexpired mark of that caster.
+        public bool TryGet(GameObject owner, out DamageSource source)
+        {
+            Prune();
+            foreach (var entry in entries)
+            {
+                if (entry.owner == owner)
+                {
+                    source = entry.source;
+                    return true;
+                }
+            }
+            source = default;
+            return false;
+        }
+
         private void Prune()
         {
             float now = Time.time;

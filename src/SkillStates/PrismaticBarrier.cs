@@ -64,6 +64,12 @@ namespace LuxMod.Survivors.Lux.SkillStates
                 EffectManager.SpawnEffect(LuxAssets.prismaticBarrierShieldEffect, shieldData, transmit: false);
             }
 
+            // The speed buff is given by the server, like every timed buff.
+            if (NetworkServer.active)
+            {
+                characterBody.AddTimedBuff(LuxBuffs.prismaticBarrierSpeedBuff, LuxConfig.prismaticBarrierSpeedDuration.Value);
+            }
+
             if (!isAuthority)
             {
                 return;
