@@ -1,37 +1,48 @@
 // Stand-in for R2API's ContentAddition, LanguageAPI and PrefabAPI: plain C#, no R2API here.
-// Content goes into the stand-in game's registry (RoR2.ContentManagement.ContentManager), strings
-// into RoR2.Language, and prefab clones are made out of the scene.
+// Content goes into the stand-in game's catalogs, strings into RoR2.Language, and prefab clones
+// are made out of the scene.
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using EntityStates;
 using RoR2;
-using RoR2.ContentManagement;
 using RoR2.Skills;
 using UnityEngine;
 
 namespace R2API
 {
+    /// <summary>Each Add returns false when the content is invalid or was added before.</summary>
     public static partial class ContentAddition
     {
-        private static bool Add<T>(List<T> list, T item)
+        public static bool AddBody(GameObject bodyPrefab) => BodyCatalog.Register(bodyPrefab);
+        public static bool AddSurvivorDef(SurvivorDef survivorDef) => SurvivorCatalog.Register(survivorDef);
+        public static bool AddProjectile(GameObject projectilePrefab) => ProjectileCatalog.Register(projectilePrefab);
+        public static bool AddEffect(GameObject effectPrefab) => EffectCatalog.Register(effectPrefab);
+        public static bool AddBuffDef(BuffDef buffDef) => BuffCatalog.Register(buffDef);
+
+        public static bool AddMaster(GameObject masterPrefab)
         {
-            if (item == null || list.Contains(item)) return false;
-            list.Add(item);
-            return true;
+            bool added = masterPrefab && masterPrefab.GetComponent<CharacterMaster>() && !MasterCatalog.allMasters.Any(m => m.gameObject == masterPrefab);
+            MasterCatalog.Register(masterPrefab);
+            return added;
         }
 
-        public static bool AddBody(GameObject bodyPrefab) => bodyPrefab && bodyPrefab.GetComponent<CharacterBody>() && Add(ContentManager.bodyPrefabs, bodyPrefab);
-        public static bool AddMaster(GameObject masterPrefab) => masterPrefab && masterPrefab.GetComponent<CharacterMaster>() && Add(ContentManager.masterPrefabs, masterPrefab);
-        public static bool AddSurvivorDef(SurvivorDef survivorDef) => Add(ContentManager.survivorDefs, survivorDef);
-        public static bool AddSkillDef(SkillDef skillDef) => Add(ContentManager.skillDefs, skillDef);
-        public static bool AddSkillFamily(SkillFamily skillFamily) => Add(ContentManager.skillFamilies, skillFamily);
-        public static bool AddBuffDef(BuffDef buffDef) => Add(ContentManager.buffDefs, buffDef);
-        public static bool AddProjectile(GameObject projectilePrefab) => projectilePrefab && Add(ContentManager.projectilePrefabs, projectilePrefab);
-        public static bool AddEffect(GameObject effectPrefab) => effectPrefab && Add(ContentManager.effectPrefabs, effectPrefab);
+        public static bool AddSkillDef(SkillDef skillDef)
+        {
+            bool added = skillDef && !SkillCatalog.allSkillDefs.Contains(skillDef);
+            SkillCatalog.Register(skillDef);
+            return added;
+        }
+
+        public static bool AddSkillFamily(SkillFamily skillFamily)
+        {
+            bool added = skillFamily && !SkillCatalog.allSkillFamilies.Contains(skillFamily);
+            SkillCatalog.Register(skillFamily);
+            return added;
+        }
 
         public static SerializableEntityStateType AddEntityState(Type entityStateType, out bool wasAdded)
         {
-            wasAdded = typeof(EntityState).IsAssignableFrom(entityStateType) && !entityStateType.IsAbstract && Add(ContentManager.entityStateTypes, entityStateType);
+            wasAdded = EntityStateCatalog.Register(entityStateType);
             return new SerializableEntityStateType(entityStateType);
         }
     }
@@ -50,5 +61,14 @@ namespace R2API
             clone.name = nameToSet;
             return clone;
         }
+    }
+}
+
+namespace R2API.Networking.Interfaces
+{
+    /// <summary>R2API's networked message. The mod only imports this namespace (the host is always
+    /// the server, so nothing is sent); the type makes the namespace exist.</summary>
+    public partial interface INetMessage
+    {
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Addressables (Addressables.LoadAssetAsync, AsyncOperationHandle,
-// AssetReferenceGameObject): plain C#, no Unity here. Loads complete at once from the stand-in
-// game's addressable content (RoR2/Content/GameAddressables.cs).
+// AssetReferenceGameObject): plain C#, no Unity here. Loads complete at once, from the stand-in
+// game's addressable content registered below.
 using RoR2;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -10,19 +10,21 @@ namespace UnityEngine.AddressableAssets
     {
         internal static readonly AssetTable table = new AssetTable();
 
-        static Addressables() => RegisterGameContent();
+        static Addressables()
+        {
+            table.Register("RoR2/Base/Titan/EntityStates.TitanMonster.ChargeMegaLaser.asset", () => EntityStateConfiguration.titanChargeMegaLaser);
+        }
 
-        static partial void RegisterGameContent();
-
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) => 
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
             new AsyncOperationHandle<TObject>(table.Load(key as string) is TObject t ? t : default);
     }
 
+    /// <summary>An addressable prefab reference; the stand-in game loads nothing through one.</summary>
     public partial class AssetReferenceGameObject
     {
-        public string AssetGUID { get; }
-
-        public AssetReferenceGameObject(string guid) => AssetGUID = guid;
+        public AssetReferenceGameObject(string guid)
+        {
+        }
     }
 }
 

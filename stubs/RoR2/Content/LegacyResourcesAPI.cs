@@ -28,6 +28,8 @@ namespace RoR2
         private readonly Dictionary<string, Func<Object>> factories = new Dictionary<string, Func<Object>>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
+        internal IEnumerable<string> Keys => factories.Keys;
+
         internal void Register(string key, Func<Object> factory) => factories[key] = factory;
 
         internal Object Load(string key)
