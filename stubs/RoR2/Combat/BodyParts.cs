@@ -90,7 +90,7 @@ namespace RoR2
     public partial class CharacterDirection : MonoBehaviour
     {
         public Transform targetTransform;
-        public float turnSpeed = 720f;
+        private const float turnSpeed = 720f;
 
         private void FixedUpdate()
         {
@@ -115,7 +115,6 @@ namespace RoR2
             public bool hasPressBeenClaimed;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             /// <summary>The button's state this step; a release frees the press for the next one.</summary>
             public void PushState(bool newState)
@@ -181,8 +180,6 @@ namespace RoR2
         public struct CameraParamsOverrideHandle
         {
             internal int id;
-
-            public bool isValid => id != 0;
         }
 
         [NonSerialized] private readonly List<KeyValuePair<int, CameraParamsOverrideRequest>> overrides = new List<KeyValuePair<int, CameraParamsOverrideRequest>>();

@@ -15,7 +15,6 @@ namespace RoR2
         public GameObject _defaultCrosshairPrefab;
         public GameObject preferredPodPrefab;
         public Transform aimOriginTransform;
-        public Transform coreTransform;
         public bool hideCrosshair;
         public HurtBox mainHurtBox;
 
@@ -25,7 +24,6 @@ namespace RoR2
         public float levelRegen = 0.2f;
         public float baseMaxShield;
         public float baseMoveSpeed = 7f;
-        public float baseAcceleration = 80f;
         public float baseJumpPower = 15f;
         public int baseJumpCount = 1;
         public float baseDamage = 12f;
@@ -33,7 +31,6 @@ namespace RoR2
         public float baseAttackSpeed = 1f;
         public float baseCrit;
         public float baseArmor;
-        public float levelArmor;
 
         [System.NonSerialized] private float levelValue = 1f;
         [System.NonSerialized] private bool statsComputed;
@@ -59,7 +56,6 @@ namespace RoR2
         public float regen { get; set; }
         public float maxShield { get; set; }
         public float moveSpeed { get; set; }
-        public float acceleration { get; set; }
         public float jumpPower { get; set; }
         public int maxJumpCount { get; set; }
         public float damage { get; set; }
@@ -91,7 +87,7 @@ namespace RoR2
             }
         }
 
-        public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
+        public Vector3 corePosition => transform.position;
 
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : transform.position;
 
@@ -209,11 +205,10 @@ namespace RoR2
             self.regen = self.baseRegen + self.levelRegen * growth;
             self.maxShield = self.baseMaxShield;
             self.damage = self.baseDamage + self.levelDamage * growth;
-            self.armor = self.baseArmor + self.levelArmor * growth;
+            self.armor = self.baseArmor;
             self.attackSpeed = self.baseAttackSpeed;
             self.crit = self.baseCrit;
             self.moveSpeed = self.baseMoveSpeed;
-            self.acceleration = self.baseAcceleration;
             self.jumpPower = self.baseJumpPower;
             self.maxJumpCount = self.baseJumpCount;
             if (self.HasBuff(RoR2Content.Buffs.Slow50)) self.moveSpeed *= 0.5f;

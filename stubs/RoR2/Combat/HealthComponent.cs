@@ -105,9 +105,7 @@ namespace RoR2
     public partial class DamageReport
     {
         public readonly DamageInfo damageInfo;
-        public readonly GameObject attacker;
         public readonly CharacterBody attackerBody;
-        public readonly HealthComponent victim;
         public readonly CharacterBody victimBody;
         /// <summary>After crit and armor.</summary>
         public readonly float damageDealt;
@@ -115,9 +113,7 @@ namespace RoR2
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
         {
             this.damageInfo = damageInfo;
-            attacker = damageInfo.attacker;
-            attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
-            this.victim = victim;
+            attackerBody = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
             victimBody = victim ? victim.body : null;
             this.damageDealt = damageDealt;
         }
