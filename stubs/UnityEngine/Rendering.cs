@@ -28,6 +28,8 @@ namespace UnityEngine
 
     public enum LightType { Spot, Directional, Point, Area }
 
+    public enum LightShadows { None, Hard, Soft }
+
     public enum LineAlignment { View, TransformZ }
 
     public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
@@ -474,6 +476,7 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
+        public LightShadows shadows { get; set; }
     }
 
     public class Camera : Behaviour
