@@ -5,7 +5,6 @@ using System;
 using System.IO;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace BepInEx
@@ -45,7 +44,6 @@ namespace BepInEx
     {
         public BepInPlugin Metadata { get; internal set; }
         public string Location { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
 
         public override string ToString() => Metadata.Name + " " + Metadata.Version;
     }
@@ -53,7 +51,6 @@ namespace BepInEx
     public abstract partial class BaseUnityPlugin : MonoBehaviour
     {
         public PluginInfo Info { get; }
-        protected ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
 
         protected BaseUnityPlugin()
@@ -61,26 +58,8 @@ namespace BepInEx
             var metadata = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin))
                 ?? throw new InvalidOperationException("Can't create an instance of " + GetType().FullName + " because the BepInPlugin attribute is missing.");
             Info = Chainloader.PluginInfos.TryGetValue(metadata.GUID, out var info) ? info
-                : new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location, Instance = this };
-            Logger = new ManualLogSource(metadata.Name);
+                : new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location };
             Config = new ConfigFile(Path.Combine(Chainloader.ConfigFolder, metadata.GUID + ".cfg"), false, metadata);
         }
-    }
-}
-
-namespace BepInEx.Logging
-{
-    /// <summary>A named log source; lines go to UnityEngine.Debug (recorded in Debug.lines).</summary>
-    public partial class ManualLogSource
-    {
-        public string SourceName { get; }
-
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
-
-        public void LogInfo(object data) => Debug.Log("[" + SourceName + "] " + data);
-        public void LogMessage(object data) => Debug.Log("[" + SourceName + "] " + data);
-        public void LogDebug(object data) => Debug.Log("[" + SourceName + "] " + data);
-        public void LogWarning(object data) => Debug.LogWarning("[" + SourceName + "] " + data);
-        public void LogError(object data) => Debug.LogError("[" + SourceName + "] " + data);
     }
 }

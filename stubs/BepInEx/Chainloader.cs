@@ -54,7 +54,7 @@ namespace BepInEx.Bootstrap
                 var info = new PluginInfo { Metadata = Metadata(type), Location = location };
                 PluginInfos[guid] = info;
                 Debug.Log("Loading [" + info + "]");
-                info.Instance = (BaseUnityPlugin)manager.AddComponent(type);
+                manager.AddComponent(type);
                 loaded.Add(guid);
             }
         }

@@ -17,14 +17,13 @@ namespace BepInEx.Configuration
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         private readonly Dictionary<ConfigDefinition, string> orphanedEntries = new Dictionary<ConfigDefinition, string>();
 
-        public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
+        private readonly string configFilePath;
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
-            ConfigFilePath = Path.GetFullPath(configPath);
+            configFilePath = Path.GetFullPath(configPath);
             this.ownerMetadata = ownerMetadata;
-            if (File.Exists(ConfigFilePath)) Reload();
+            if (File.Exists(configFilePath)) Reload();
             else if (saveOnInit) Save();
         }
 
@@ -43,15 +42,15 @@ namespace BepInEx.Configuration
                 orphanedEntries.Remove(definition);
                 entry.SetSerializedValue(text);
             }
-            if (SaveOnConfigSet) Save();
+            Save();
             return entry;
         }
 
         /// <summary>Reads the file: values of bound entries are set, the others kept for later binds.</summary>
-        public void Reload()
+        private void Reload()
         {
             string section = string.Empty;
-            foreach (var raw in File.ReadAllLines(ConfigFilePath))
+            foreach (var raw in File.ReadAllLines(configFilePath))
             {
                 var line = raw.Trim();
                 if (line.StartsWith("#")) continue;
@@ -69,9 +68,10 @@ namespace BepInEx.Configuration
             }
         }
 
-        public void Save()
+        /// <summary>Writes every entry (and the file's unbound ones) with its description, type, default and range.</summary>
+        internal void Save()
         {
-            var directory = Path.GetDirectoryName(ConfigFilePath);
+            var directory = Path.GetDirectoryName(configFilePath);
             if (directory != null) Directory.CreateDirectory(directory);
             var writer = new StringBuilder();
             if (ownerMetadata != null)
@@ -93,7 +93,7 @@ namespace BepInEx.Configuration
                 }
                 writer.AppendLine();
             }
-            File.WriteAllText(ConfigFilePath, writer.ToString(), new UTF8Encoding(false));
+            File.WriteAllText(configFilePath, writer.ToString(), new UTF8Encoding(false));
         }
     }
 
@@ -187,7 +187,7 @@ namespace BepInEx.Configuration
                 value = Description.AcceptableValues != null ? Description.AcceptableValues.Clamp(value) : value;
                 if (Equals(boxedValue, value)) return;
                 boxedValue = value;
-                if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
+                ConfigFile.Save();
             }
         }
 

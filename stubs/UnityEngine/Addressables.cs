@@ -32,10 +32,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 {
     public partial struct AsyncOperationHandle<TObject>
     {
-        public TObject Result { get; }
+        private readonly TObject result;
 
-        internal AsyncOperationHandle(TObject result) => Result = result;
+        internal AsyncOperationHandle(TObject result) => this.result = result;
 
-        public TObject WaitForCompletion() => Result;
+        public TObject WaitForCompletion() => result;
     }
 }

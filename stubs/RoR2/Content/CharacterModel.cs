@@ -21,13 +21,12 @@ namespace RoR2
 
         public CharacterBody body;
         public ItemDisplayRuleSet itemDisplayRuleSet;
-        public bool autoPopulateLightInfos = true;
         public RendererInfo[] baseRendererInfos = Array.Empty<RendererInfo>();
 
         private void Start() => ApplyRendererInfos();
 
         /// <summary>Puts each base renderer's default material and shadow mode on it.</summary>
-        internal void ApplyRendererInfos()
+        private void ApplyRendererInfos()
         {
             foreach (var info in baseRendererInfos)
             {
@@ -61,18 +60,10 @@ public partial class ChildLocator : MonoBehaviour
 
     public NameTransformPair[] transformPairs = Array.Empty<NameTransformPair>();
 
-    public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
-
     public Transform FindChild(string childName)
     {
-        int i = FindChildIndex(childName);
+        int i = Array.FindIndex(transformPairs, p => p.name == childName);
         return i < 0 ? null : transformPairs[i].transform;
-    }
-
-    public GameObject FindChildGameObject(string childName)
-    {
-        var child = FindChild(childName);
-        return child ? child.gameObject : null;
     }
 
     public T FindChildComponent<T>(string childName)

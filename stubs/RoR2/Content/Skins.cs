@@ -1,5 +1,5 @@
 // Stand-in for RoR2's SkinDef and ModelSkinController: plain C#, no game here. A skin holds
-// renderer materials, object activations and mesh swaps for objects under its rootObject; Apply
+// renderer materials and object activations for objects under its rootObject; Apply
 // finds the same objects on a model (body or lobby display) by their path from the root.
 using System;
 using System.Collections.Generic;
@@ -16,30 +16,17 @@ namespace RoR2
             public bool shouldActivate;
         }
 
-        [Serializable]
-        public partial struct MeshReplacement
-        {
-            public Renderer renderer;
-            public Mesh mesh;
-        }
-
-        public SkinDef[] baseSkins = Array.Empty<SkinDef>();
         public Sprite icon;
         public string nameToken;
         public UnlockableDef unlockableDef;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
         public GameObjectActivation[] gameObjectActivations = Array.Empty<GameObjectActivation>();
-        public MeshReplacement[] meshReplacements = Array.Empty<MeshReplacement>();
 
-        /// <summary>Applies the base skins, then this one, to modelObject: the model's renderer infos
-        /// and materials, object activations and meshes, each object found by its path from rootObject.</summary>
+        /// <summary>Applies the skin to modelObject: the model's renderer infos and materials and the
+        /// object activations, each object found by its path from rootObject.</summary>
         public void Apply(GameObject modelObject)
         {
-            foreach (var baseSkin in baseSkins ?? Array.Empty<SkinDef>())
-            {
-                if (baseSkin) baseSkin.Apply(modelObject);
-            }
             if (rendererInfos != null && rendererInfos.Length > 0)
             {
                 var infos = new List<CharacterModel.RendererInfo>();
@@ -61,12 +48,6 @@ namespace RoR2
             {
                 var target = Counterpart(modelObject, activation.gameObject ? activation.gameObject.transform : null);
                 if (target) target.gameObject.SetActive(activation.shouldActivate);
-            }
-            foreach (var replacement in meshReplacements ?? Array.Empty<MeshReplacement>())
-            {
-                var target = Counterpart(modelObject, replacement.renderer ? replacement.renderer.transform : null);
-                if (target && target.GetComponent<SkinnedMeshRenderer>() is SkinnedMeshRenderer skinned && skinned) skinned.sharedMesh = replacement.mesh;
-                else if (target && target.GetComponent<MeshFilter>() is MeshFilter filter && filter) filter.sharedMesh = replacement.mesh;
             }
         }
 
