@@ -23,12 +23,12 @@ namespace RoR2
         public ItemDisplayRuleSet itemDisplayRuleSet;
         public RendererInfo[] baseRendererInfos = Array.Empty<RendererInfo>();
 
-        private void Start() => ApplyRendererInfos();
+        private void Start() => ApplyRendererInfos(baseRendererInfos);
 
-        /// <summary>Puts each base renderer's default material and shadow mode on it.</summary>
-        private void ApplyRendererInfos()
+        /// <summary>Puts each renderer's default material and shadow mode on it.</summary>
+        internal static void ApplyRendererInfos(RendererInfo[] rendererInfos)
         {
-            foreach (var info in baseRendererInfos)
+            foreach (var info in rendererInfos)
             {
                 if (!info.renderer) continue;
                 info.renderer.sharedMaterial = info.defaultMaterial;

@@ -36,13 +36,10 @@ namespace RoR2
                     copy.renderer = Counterpart(modelObject, info.renderer ? info.renderer.transform : null)?.GetComponent<Renderer>();
                     if (copy.renderer) infos.Add(copy);
                 }
+                var applied = infos.ToArray();
                 var model = modelObject.GetComponent<CharacterModel>();
-                if (model) model.baseRendererInfos = infos.ToArray();
-                foreach (var info in infos)
-                {
-                    info.renderer.sharedMaterial = info.defaultMaterial;
-                    info.renderer.shadowCastingMode = info.defaultShadowCastingMode;
-                }
+                if (model) model.baseRendererInfos = applied;
+                CharacterModel.ApplyRendererInfos(applied);
             }
             foreach (var activation in gameObjectActivations ?? Array.Empty<GameObjectActivation>())
             {

@@ -1,7 +1,7 @@
 // Stand-in for RoR2.UI.LoadoutPanelController (the lobby's loadout panel) with its nested Row and
 // RowData, and RefreshCanvasDrawOrder: plain C#, no game here. The panel builds a body's skin row,
-// one button per skin of the body's ModelSkinController. Row panels are kept and reused when the
-// panel is rebuilt for another body. Row's constructor and FromSkin run through their On hooks.
+// one button per skin of the body's ModelSkinController. The row's panel is kept and reused when
+// the panel is rebuilt for another body. Row's constructor and FromSkin run through their On hooks.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -29,9 +29,8 @@ namespace RoR2.UI
             public RectTransform panel, buttonContainer, highlight;
         }
 
-        private readonly List<RowPanel> rowPanels = new List<RowPanel>();
-        private readonly List<Row> rows = new List<Row>();
-        private int rowPanelsTaken;
+        private RowPanel rowPanel;
+        private Row skinRow;
         private DisplayData currentDisplayData;
 
         private RectTransform RowContainer => (RectTransform)transform;
@@ -51,18 +50,15 @@ namespace RoR2.UI
 
         private void Rebuild()
         {
-            foreach (var row in rows) row.Dispose();
-            rows.Clear();
-            rowPanelsTaken = 0;
-            if (BodyCatalog.GetBodyPrefab(currentDisplayData.bodyIndex)) rows.Add(Row.FromSkin(this, currentDisplayData.bodyIndex));
-            for (int i = 0; i < rowPanels.Count; i++) rowPanels[i].panel.gameObject.SetActive(i < rowPanelsTaken);
+            skinRow?.Dispose();
+            skinRow = BodyCatalog.GetBodyPrefab(currentDisplayData.bodyIndex) ? Row.FromSkin(this, currentDisplayData.bodyIndex) : null;
+            if (rowPanel != null) rowPanel.panel.gameObject.SetActive(skinRow != null);
         }
 
-        /// <summary>The next unused row panel, made the first time it is needed.</summary>
+        /// <summary>The row panel, made the first time a row needs it.</summary>
         private RowPanel TakeRowPanel()
         {
-            if (rowPanelsTaken == rowPanels.Count) rowPanels.Add(MakeRowPanel());
-            var rowPanel = rowPanels[rowPanelsTaken++];
+            if (rowPanel == null) rowPanel = MakeRowPanel();
             rowPanel.panel.gameObject.SetActive(true);
             return rowPanel;
         }
@@ -71,7 +67,7 @@ namespace RoR2.UI
         {
             var panel = NewRect("Row", RowContainer, new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(0f, 80f));
             panel.pivot = new Vector2(0.5f, 1f);
-            panel.anchoredPosition = new Vector2(0f, -80f * rowPanels.Count);
+            panel.anchoredPosition = Vector2.zero;
             var buttons = NewRect("ButtonContainer", panel, new Vector2(0.25f, 0f), Vector2.one, Vector2.zero);
             var layout = buttons.gameObject.AddComponent<HorizontalLayoutGroup>();
             layout.spacing = 4f;
@@ -112,10 +108,10 @@ namespace RoR2.UI
             private void Setup(LoadoutPanelController owner)
             {
                 userProfile = owner.currentDisplayData.userProfile;
-                var rowPanel = owner.TakeRowPanel();
-                rowPanelTransform = rowPanel.panel;
-                buttonContainerTransform = rowPanel.buttonContainer;
-                choiceHighlightRect = rowPanel.highlight;
+                var panel = owner.TakeRowPanel();
+                rowPanelTransform = panel.panel;
+                buttonContainerTransform = panel.buttonContainer;
+                choiceHighlightRect = panel.highlight;
             }
 
             public static Row FromSkin(LoadoutPanelController owner, BodyIndex bodyIndex) => (Row)RowHooks.InvokeFromSkin(BuildSkinRow, owner, bodyIndex);
