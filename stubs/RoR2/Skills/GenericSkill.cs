@@ -9,13 +9,9 @@ namespace RoR2
 {
     public partial class GenericSkill : MonoBehaviour
     {
-        [SerializeField] private SkillFamily _skillFamily;
+        public SkillFamily _skillFamily;
 
-        public SkillFamily skillFamily
-        {
-            get => _skillFamily;
-            set => _skillFamily = value;
-        }
+        public SkillFamily skillFamily => _skillFamily;
 
         public SkillDef skillDef { get; private set; }
         public EntityStateMachine stateMachine { get; private set; }
