@@ -35,8 +35,6 @@ namespace EntityStates
             this.stateType = stateType;
         }
 
-        public string typeName => _typeName;
-
         public Type stateType
         {
             get
@@ -78,7 +76,6 @@ namespace EntityStates
 
         protected CharacterBody characterBody => outer.GetComponent<CharacterBody>();
         protected CharacterMotor characterMotor => outer.GetComponent<CharacterMotor>();
-        protected CharacterDirection characterDirection => outer.GetComponent<CharacterDirection>();
         protected InputBankTest inputBank => outer.GetComponent<InputBankTest>();
         protected HealthComponent healthComponent => outer.GetComponent<HealthComponent>();
         protected SkillLocator skillLocator => outer.GetComponent<SkillLocator>();

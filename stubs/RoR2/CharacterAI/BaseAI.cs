@@ -48,7 +48,7 @@ namespace RoR2.CharacterAI
         public bool noRepeat;
         public AISkillDriver nextHighPriorityOverride;
 
-        [System.NonSerialized] public int timesSelected;
+        [System.NonSerialized] internal int timesSelected;
     }
 
     public partial class BaseAI : MonoBehaviour
@@ -60,7 +60,7 @@ namespace RoR2.CharacterAI
         public float aimVectorMaxSpeed = 180f;
 
         [System.NonSerialized] public CharacterBody currentEnemy;
-        [System.NonSerialized] public AISkillDriver currentSkillDriver;
+        [System.NonSerialized] private AISkillDriver currentSkillDriver;
         [System.NonSerialized] public string selectedSkilldriverName;
 
         [System.NonSerialized] private bool tapState;

@@ -20,10 +20,6 @@ namespace RoR2
         public float rechargeStopwatch { get; set; }
 
         public int maxStock => skillDef ? skillDef.baseMaxStock : 0;
-        public float finalRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
-
-        /// <summary>Seconds until the next stock comes back (0 when full).</summary>
-        public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
 
         private void Awake()
         {
@@ -55,8 +51,8 @@ namespace RoR2
             }
             if (skillDef.beginSkillCooldownOnSkillEnd && stateMachine && stateMachine.state?.GetType() == skillDef.activationState.stateType) return;
             rechargeStopwatch += Time.fixedDeltaTime;
-            if (rechargeStopwatch < finalRechargeInterval) return;
-            rechargeStopwatch -= finalRechargeInterval;
+            if (rechargeStopwatch < skillDef.baseRechargeInterval) return;
+            rechargeStopwatch -= skillDef.baseRechargeInterval;
             stock = Math.Min(stock + skillDef.rechargeStock, maxStock);
         }
 
