@@ -28,12 +28,12 @@ namespace LuxMod.Tests
             return g;
         }
 
-        /// <summary>A scene with the player's Lux at the origin, settled on the ground.</summary>
+        /// <summary>A scene with the player's Lux at the origin, past her spawn state.</summary>
         public static Game WithLux()
         {
             var g = Scene();
             g.SpawnPlayer(Vector3.zero);
-            g.Run(30);
+            g.Run(40);
             return g;
         }
 
