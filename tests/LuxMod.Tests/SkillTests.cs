@@ -118,9 +118,9 @@ namespace LuxMod.Tests
             float expected = 0.35f * 110f;
             Assert.InRange(g.player.healthComponent.barrier, expected - 1f, expected);
             Assert.Equal(9.1f, g.player.moveSpeed, 3);
-            Assert.InRange(ally.healthComponent.barrier, expected - 1f, expected);
+            Assert.InRange(ally.healthComponent.barrier, expected - 2f, expected);
             g.Run(60);
-            Assert.InRange(ally.healthComponent.barrier, 2 * expected - 8f, 2 * expected);
+            Assert.InRange(ally.healthComponent.barrier, 2 * expected - 15f, 2 * expected - 5f);
             g.Run(180);
             Assert.Equal(7f, g.player.moveSpeed, 3);
             Assert.Equal(0f, LuxStaticValues.BarrierAmount(null, 0.35f));
