@@ -18,6 +18,7 @@ namespace LuxMod.Tests
         private static readonly Lazy<Game> game = new Lazy<Game>(() =>
         {
             Debug.echo = false;
+            League.LeagueFiles.Write(Path.Combine(AppContext.BaseDirectory, "LeagueSkins"));
             return Game.Start(ConfigFolder);
         });
 

@@ -50,6 +50,7 @@ namespace LuxMod.Tests
             string folder = Path.Combine(Path.GetTempPath(), "LuxModConfig-" + Guid.NewGuid().ToString("N"));
             string first = Play.Host(folder);
             Assert.Contains("health 110,", first);
+            Assert.Contains("skins: Default\n", first.Replace("\r", ""));
             string file = Path.Combine(folder, "com.LuxMod.Lux.cfg");
             string text = File.ReadAllText(file);
             Assert.Equal(24, Regex.Matches(text, "^# Default value: ", RegexOptions.Multiline).Count);
