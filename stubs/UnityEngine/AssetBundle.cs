@@ -190,16 +190,8 @@ namespace UnityEngine
 
         public bool Contains(string name) => assets.Any(a => a.name == name);
 
-        public string[] GetAllAssetNames() => assets.Select(a => a.name).Distinct().ToArray();
-
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-
         public Object LoadAsset(string name, Type type) => assets.FirstOrDefault(a => a.name == name && type.IsInstanceOfType(a));
-
-        public T[] LoadAllAssets<T>() where T : Object => assets.OfType<T>().ToArray();
-
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 }

@@ -237,11 +237,6 @@ namespace UnityEngine
             FlushDestroys();
         }
 
-        public static void RunFrames(int count)
-        {
-            for (int i = 0; i < count; i++) RunFrame();
-        }
-
         internal static void FlushDestroys()
         {
             var due = pendingDestroy.Where(p => p.Value <= Time.time + 1e-5f).ToList();
@@ -269,13 +264,7 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
         public static float timeScale { get; set; } = 1f;
         public static float time { get; private set; }
-        public static float fixedTime => time;
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
-        public static float timeSinceLevelLoad => time;
         public static float deltaTime => fixedDeltaTime * timeScale;
-        public static float unscaledDeltaTime => fixedDeltaTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static int frameCount { get; private set; }
         internal static bool inFixedStep;
 
@@ -331,9 +320,7 @@ namespace UnityEngine
             toRelease.Clear();
         }
 
-        public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     }
 
     public static class Debug
@@ -353,11 +340,6 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write("[Warning] ", message);
         public static void LogError(object message) => Write("[Error] ", message);
         public static void LogException(Exception exception) => Write("[Exception] ", exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
     public enum KeyCode

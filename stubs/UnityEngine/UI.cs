@@ -88,8 +88,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
-
         private void OnEnable()
         {
             if (current == null) current = this;
@@ -102,16 +100,11 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
     }
 
     public class RectMask2D : UIBehaviour { }
@@ -127,7 +120,6 @@ namespace UnityEngine.UI
     {
         public Graphic targetGraphic { get; set; }
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
-        public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable { }
@@ -139,7 +131,6 @@ namespace UnityEngine.UI
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         public float value { get; set; }
-        public float size { get; set; } = 0.2f;
     }
 
     public class ScrollRect : UIBehaviour
@@ -188,10 +179,6 @@ namespace UnityEngine.UI
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childControlWidth { get; set; }
-        public bool childControlHeight { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -231,11 +218,8 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
         public float flexibleWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
-        public float preferredHeight { get; set; } = -1f;
     }
 
     public class ContentSizeFitter : UIBehaviour
@@ -263,10 +247,7 @@ namespace UnityEngine.UI
     {
         public int left { get; set; }
         public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
     }
-
 }
 
 namespace UnityEngine

@@ -41,16 +41,5 @@ namespace UnityEngine
                 && boneIndex3.Equals(other.boneIndex3)
                 && new Vector4(weight0, weight1, weight2, weight3).Equals(new Vector4(other.weight0, other.weight1, other.weight2, other.weight3));
         }
-
-        public static bool operator ==(BoneWeight lhs, BoneWeight rhs)
-        {
-            return lhs.boneIndex0 == rhs.boneIndex0
-                && lhs.boneIndex1 == rhs.boneIndex1
-                && lhs.boneIndex2 == rhs.boneIndex2
-                && lhs.boneIndex3 == rhs.boneIndex3
-                && new Vector4(lhs.weight0, lhs.weight1, lhs.weight2, lhs.weight3) == new Vector4(rhs.weight0, rhs.weight1, rhs.weight2, rhs.weight3);
-        }
-
-        public static bool operator !=(BoneWeight lhs, BoneWeight rhs) { return !(lhs == rhs); }
     }
 }

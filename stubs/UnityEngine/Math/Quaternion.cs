@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine's Quaternion (plain C#; no Unity available here).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Quaternion : IEquatable<Quaternion>, IFormattable
+    public struct Quaternion : IEquatable<Quaternion>
     {
         public const float kEpsilon = 0.000001F;
 
@@ -13,35 +12,7 @@ namespace UnityEngine
         public float z;
         public float w;
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
 
         static readonly Quaternion identityQuaternion = new Quaternion(0F, 0F, 0F, 1F);
 
@@ -84,10 +55,6 @@ namespace UnityEngine
             return dot > 1.0f - kEpsilon;
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return IsEqualUsingDot(Dot(lhs, rhs)); }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
-
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static float Angle(Quaternion a, Quaternion b)
@@ -110,104 +77,6 @@ namespace UnityEngine
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public void Normalize() { this = Normalize(this); }
-
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        // ---- Euler angles (Unity order: Z, then X, then Y; q = qY * qX * qZ) ----
-
-        public static Quaternion Euler(float x, float y, float z) { return FromEulerRad(new Vector3(x, y, z) * Mathf.Deg2Rad); }
-
-        public static Quaternion Euler(Vector3 euler) { return FromEulerRad(euler * Mathf.Deg2Rad); }
-
-        static Quaternion FromEulerRad(Vector3 euler)
-        {
-            float cX = (float)Math.Cos(euler.x * 0.5f);
-            float sX = (float)Math.Sin(euler.x * 0.5f);
-            float cY = (float)Math.Cos(euler.y * 0.5f);
-            float sY = (float)Math.Sin(euler.y * 0.5f);
-            float cZ = (float)Math.Cos(euler.z * 0.5f);
-            float sZ = (float)Math.Sin(euler.z * 0.5f);
-
-            Quaternion qX = new Quaternion(sX, 0F, 0F, cX);
-            Quaternion qY = new Quaternion(0F, sY, 0F, cY);
-            Quaternion qZ = new Quaternion(0F, 0F, sZ, cZ);
-            return (qY * qX) * qZ;
-        }
-
-        static Vector3 ToEulerRad(Quaternion q)
-        {
-            float x2 = q.x * 2F, y2 = q.y * 2F, z2 = q.z * 2F;
-            float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
-            float xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
-            float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
-
-            float m00 = 1F - (yy + zz);
-            float m01 = xy - wz;
-            float m02 = xz + wy;
-            float m10 = xy + wz;
-            float m11 = 1F - (xx + zz);
-            float m12 = yz - wx;
-            float m22 = 1F - (xx + yy);
-
-            // R = Ry * Rx * Rz  =>  m12 = -sin(x), m02/m22 = tan(y), m10/m11 = tan(z)
-            const float cutoff = 1F - 2F * 1.1920929E-07f;
-            Vector3 v;
-            if (m12 < cutoff)
-            {
-                if (m12 > -cutoff)
-                {
-                    v.x = (float)Math.Asin(-m12);
-                    v.y = (float)Math.Atan2(m02, m22);
-                    v.z = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Gimbal lock, x = +90: only y - z is defined; Unity puts it all in y.
-                    v.x = Mathf.PI * 0.5F;
-                    v.y = (float)Math.Atan2(m01, m00);
-                    v.z = 0F;
-                }
-            }
-            else
-            {
-                // Gimbal lock, x = -90: only y + z is defined.
-                v.x = -Mathf.PI * 0.5F;
-                v.y = (float)Math.Atan2(-m01, m00);
-                v.z = 0F;
-            }
-            return v;
-        }
-
-        static Vector3 MakePositive(Vector3 euler)
-        {
-            float negativeFlip = -0.0001f * Mathf.Rad2Deg;
-            float positiveFlip = 360.0f + negativeFlip;
-
-            if (euler.x < negativeFlip)
-                euler.x += 360.0f;
-            else if (euler.x > positiveFlip)
-                euler.x -= 360.0f;
-
-            if (euler.y < negativeFlip)
-                euler.y += 360.0f;
-            else if (euler.y > positiveFlip)
-                euler.y -= 360.0f;
-
-            if (euler.z < negativeFlip)
-                euler.z += 360.0f;
-            else if (euler.z > positiveFlip)
-                euler.z -= 360.0f;
-
-            return euler;
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return MakePositive(ToEulerRad(this) * Mathf.Rad2Deg); }
-            set { this = FromEulerRad(value * Mathf.Deg2Rad); }
-        }
-
         // ---- Axis / angle ----
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -220,22 +89,6 @@ namespace UnityEngine
                 return new Quaternion(s * axis.x, s * axis.y, s * axis.z, (float)Math.Cos(halfAngle));
             }
             return identity;
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            float qw = Mathf.Clamp(q.w, -1F, 1F);
-            float rad = 2.0f * (float)Math.Acos(qw);
-            angle = rad * Mathf.Rad2Deg;
-            float s2 = 1.0f - qw * qw;
-            if (Math.Abs(rad) <= 0.000001F || s2 <= 0F)
-            {
-                axis = Vector3.right;
-                return;
-            }
-            float div = 1.0f / (float)Math.Sqrt(s2);
-            axis = new Vector3(q.x * div, q.y * div, q.z * div);
         }
 
         // ---- Look / from-to ----
@@ -272,10 +125,6 @@ namespace UnityEngine
             return FromToRotationUnit(Vector3.forward, z);
         }
 
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view, Vector3.up); }
-
-        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             float lhsMag = fromDirection.magnitude;
@@ -284,8 +133,6 @@ namespace UnityEngine
                 return identity;
             return FromToRotationUnit(fromDirection / lhsMag, toDirection / rhsMag);
         }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
 
         // Moller & Hughes, "Efficiently Building a Matrix to Rotate One Vector to Another" (what Unity uses).
         static Quaternion FromToRotationUnit(Vector3 from, Vector3 to)
@@ -395,8 +242,6 @@ namespace UnityEngine
 
         // ---- Interpolation ----
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float dot = Dot(a, b);
@@ -426,8 +271,6 @@ namespace UnityEngine
             // Small angle: normalized lerp.
             return LerpUnclamped(a, tmp, t);
         }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
@@ -469,20 +312,5 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Quaternion q && Equals(q); }
 
         public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
-
-        public override string ToString() { return ToString(null, null); }
-
-        public string ToString(string format) { return ToString(format, null); }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-                format = "F5";
-            if (formatProvider == null)
-                formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2}, {3})",
-                x.ToString(format, formatProvider), y.ToString(format, formatProvider),
-                z.ToString(format, formatProvider), w.ToString(format, formatProvider));
-        }
     }
 }

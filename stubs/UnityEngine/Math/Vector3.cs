@@ -39,16 +39,6 @@ namespace UnityEngine
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0F; }
-
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
-
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
@@ -184,78 +174,7 @@ namespace UnityEngine
                 m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Mathf.Max(0.0001F, smoothTime);
-            float omega = 2F / smoothTime;
-
-            float x = omega * deltaTime;
-            float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-
-            float change_x = current.x - target.x;
-            float change_y = current.y - target.y;
-            float change_z = current.z - target.z;
-            Vector3 originalTo = target;
-
-            float maxChange = maxSpeed * smoothTime;
-            float maxChangeSq = maxChange * maxChange;
-            float sqrmag = change_x * change_x + change_y * change_y + change_z * change_z;
-            if (sqrmag > maxChangeSq)
-            {
-                float mag = (float)Math.Sqrt(sqrmag);
-                change_x = change_x / mag * maxChange;
-                change_y = change_y / mag * maxChange;
-                change_z = change_z / mag * maxChange;
-            }
-
-            target.x = current.x - change_x;
-            target.y = current.y - change_y;
-            target.z = current.z - change_z;
-
-            float temp_x = (currentVelocity.x + omega * change_x) * deltaTime;
-            float temp_y = (currentVelocity.y + omega * change_y) * deltaTime;
-            float temp_z = (currentVelocity.z + omega * change_z) * deltaTime;
-
-            currentVelocity.x = (currentVelocity.x - omega * temp_x) * exp;
-            currentVelocity.y = (currentVelocity.y - omega * temp_y) * exp;
-            currentVelocity.z = (currentVelocity.z - omega * temp_z) * exp;
-
-            float output_x = target.x + (change_x + temp_x) * exp;
-            float output_y = target.y + (change_y + temp_y) * exp;
-            float output_z = target.z + (change_z + temp_z) * exp;
-
-            float origMinusCurrent_x = originalTo.x - current.x;
-            float origMinusCurrent_y = originalTo.y - current.y;
-            float origMinusCurrent_z = originalTo.z - current.z;
-            float outMinusOrig_x = output_x - originalTo.x;
-            float outMinusOrig_y = output_y - originalTo.y;
-            float outMinusOrig_z = output_z - originalTo.z;
-
-            if (origMinusCurrent_x * outMinusOrig_x + origMinusCurrent_y * outMinusOrig_y + origMinusCurrent_z * outMinusOrig_z > 0)
-            {
-                output_x = originalTo.x;
-                output_y = originalTo.y;
-                output_z = originalTo.z;
-                currentVelocity.x = (output_x - originalTo.x) / deltaTime;
-                currentVelocity.y = (output_y - originalTo.y) / deltaTime;
-                currentVelocity.z = (output_z - originalTo.z) / deltaTime;
-            }
-            return new Vector3(output_x, output_y, output_z);
-        }
-
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-
-        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
         public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
         {
@@ -273,14 +192,6 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Vector3 v && Equals(v); }
 
         public bool Equals(Vector3 other) { return x == other.x && y == other.y && z == other.z; }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            float factor = -2F * Dot(inNormal, inDirection);
-            return new Vector3(factor * inNormal.x + inDirection.x,
-                factor * inNormal.y + inDirection.y,
-                factor * inNormal.z + inDirection.z);
-        }
 
         public static Vector3 Normalize(Vector3 value)
         {
@@ -304,17 +215,6 @@ namespace UnityEngine
 
         public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            if (sqrMag < Mathf.Epsilon)
-                return zero;
-            float dot = Dot(vector, onNormal);
-            return new Vector3(onNormal.x * dot / sqrMag,
-                onNormal.y * dot / sqrMag,
-                onNormal.z * dot / sqrMag);
-        }
-
         public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
         {
             float sqrMag = Dot(planeNormal, planeNormal);
@@ -335,16 +235,6 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float unsignedAngle = Angle(from, to);
-            float cross_x = from.y * to.z - from.z * to.y;
-            float cross_y = from.z * to.x - from.x * to.z;
-            float cross_z = from.x * to.y - from.y * to.x;
-            float sign = Mathf.Sign(axis.x * cross_x + axis.y * cross_y + axis.z * cross_z);
-            return unsignedAngle * sign;
-        }
-
         public static float Distance(Vector3 a, Vector3 b)
         {
             float diff_x = a.x - b.x;
@@ -353,25 +243,9 @@ namespace UnityEngine
             return (float)Math.Sqrt(diff_x * diff_x + diff_y * diff_y + diff_z * diff_z);
         }
 
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrmag = vector.sqrMagnitude;
-            if (sqrmag > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqrmag);
-                float normalized_x = vector.x / mag;
-                float normalized_y = vector.y / mag;
-                float normalized_z = vector.z / mag;
-                return new Vector3(normalized_x * maxLength, normalized_y * maxLength, normalized_z * maxLength);
-            }
-            return vector;
-        }
-
         public static float Magnitude(Vector3 vector) { return (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z); }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
-
-        public static float SqrMagnitude(Vector3 vector) { return vector.x * vector.x + vector.y * vector.y + vector.z * vector.z; }
 
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 
@@ -389,23 +263,15 @@ namespace UnityEngine
         static readonly Vector3 oneVector = new Vector3(1F, 1F, 1F);
         static readonly Vector3 upVector = new Vector3(0F, 1F, 0F);
         static readonly Vector3 downVector = new Vector3(0F, -1F, 0F);
-        static readonly Vector3 leftVector = new Vector3(-1F, 0F, 0F);
         static readonly Vector3 rightVector = new Vector3(1F, 0F, 0F);
         static readonly Vector3 forwardVector = new Vector3(0F, 0F, 1F);
-        static readonly Vector3 backVector = new Vector3(0F, 0F, -1F);
-        static readonly Vector3 positiveInfinityVector = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        static readonly Vector3 negativeInfinityVector = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public static Vector3 zero { get { return zeroVector; } }
         public static Vector3 one { get { return oneVector; } }
         public static Vector3 forward { get { return forwardVector; } }
-        public static Vector3 back { get { return backVector; } }
         public static Vector3 up { get { return upVector; } }
         public static Vector3 down { get { return downVector; } }
-        public static Vector3 left { get { return leftVector; } }
         public static Vector3 right { get { return rightVector; } }
-        public static Vector3 positiveInfinity { get { return positiveInfinityVector; } }
-        public static Vector3 negativeInfinity { get { return negativeInfinityVector; } }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
