@@ -53,6 +53,18 @@ namespace LuxMod.Tests
             g.Run(2, "jump");
             g.Key(KeyCode.Alpha1);
             Assert.IsType<LuxMain>(Body(g.player));
+
+            g = WithLux();
+            LocalUserManager.GetFirstLocalUser().isUIFocused = true;
+            try
+            {
+                g.Key(KeyCode.Alpha1);
+                Assert.IsType<LuxMain>(Body(g.player));
+            }
+            finally
+            {
+                LocalUserManager.GetFirstLocalUser().isUIFocused = false;
+            }
         }
 
         [Theory]

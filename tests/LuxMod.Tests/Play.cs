@@ -14,12 +14,15 @@ namespace LuxMod.Tests
     /// through the host example, and a fresh scene for each test.</summary>
     public static class Play
     {
-        public static readonly string ConfigFolder = Path.Combine(Path.GetTempPath(), "LuxModTests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>Where the tests' config files go, emptied for each run.</summary>
+        public static string ConfigFolder(string name) => Path.Combine(AppContext.BaseDirectory, "test-config", name);
+
         private static readonly Lazy<Game> game = new Lazy<Game>(() =>
         {
             Debug.echo = false;
+            if (Directory.Exists(ConfigFolder(""))) Directory.Delete(ConfigFolder(""), true);
             League.LeagueFiles.Write(Path.Combine(AppContext.BaseDirectory, "LeagueSkins"));
-            return Game.Start(ConfigFolder);
+            return Game.Start(ConfigFolder("tests"));
         });
 
         public static Game Scene()

@@ -81,6 +81,12 @@ namespace LuxMod.Tests
                 frames++;
             }
             Assert.InRange(frames / 60f, 4f, 5f);
+
+            g = WithLux();
+            g.Aim(new Vector3(0f, 0f, 100f));
+            g.Run(3, "secondary");
+            g.Run(120);
+            Assert.Equal(60f, Object.FindObjectOfType<LuxLucentSingularityProjectile>().transform.position.z, 1);
         }
 
         [Fact]
@@ -153,8 +159,8 @@ namespace LuxMod.Tests
         public void IlluminationBurstsOnlyOnAnotherSkillsHit()
         {
             var g = WithLux();
+            var ally = g.Spawn(false, new Vector3(0f, 0f, 5f));
             var enemy = g.Spawn(true, new Vector3(0f, 0f, 10f));
-            var ally = g.Spawn(false, new Vector3(3f, 0f, 10f));
             g.Run(1);
             g.Aim(enemy.corePosition);
             g.Run(3, "primary");
@@ -162,10 +168,11 @@ namespace LuxMod.Tests
             g.Run(3, "primary");
             g.Run(60);
             Assert.Equal(2 * 33.6f, Lost(enemy), 3);
-            Assert.False(ally.GetComponent<LuxIlluminationMarks>() && ally.GetComponent<LuxIlluminationMarks>().TryGet(g.player.gameObject, out _));
             g.Run(3, "special");
             g.Run(90);
             Assert.Equal(2 * 33.6f + 144f + 18f, Lost(enemy), 3);
+            Assert.Equal(0f, Lost(ally));
+            Assert.False(ally.GetComponent<LuxIlluminationMarks>());
 
             var marks = enemy.GetComponent<LuxIlluminationMarks>();
             Assert.True(marks.TryGet(g.player.gameObject, out var source));

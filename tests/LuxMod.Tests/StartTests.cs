@@ -47,7 +47,8 @@ namespace LuxMod.Tests
         [Fact]
         public void ConfigFileHoldsEveryEntryAndEditsTakeEffectOnTheNextStart()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "LuxModConfig-" + Guid.NewGuid().ToString("N"));
+            Play.Scene();
+            string folder = Play.ConfigFolder("host");
             string first = Play.Host(folder);
             Assert.Contains("health 110,", first);
             Assert.Contains("skins: Default\n", first.Replace("\r", ""));
