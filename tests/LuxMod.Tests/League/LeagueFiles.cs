@@ -116,7 +116,8 @@ namespace LuxMod.Tests.League
         /// <summary>
         /// Writes Base/lux.skl and lux.skn with the joints of mdlLux's Armature (League units: 100 per metre), Skin01
         /// with a "Body" part and a "Hair" part hanging from the extra joints Hair_A and Hair_B under head, a BC3
-        /// texture and icon, and Skin08, whose "Skin08_PetA_Mat" part the catalog lists as hidden.
+        /// texture and icon, Skin08, whose "Skin08_PetA_Mat" part the catalog lists as hidden, and Skin02 with a
+        /// broken .skn, which the builder must skip.
         /// </summary>
         internal static void Write(string root)
         {
@@ -152,7 +153,8 @@ namespace LuxMod.Tests.League
             byte[] texture = Tex(12, 4, 4, new byte[] { 255, 255, 0, 0, 0, 0, 0, 0, 0x00, 0xF8, 0x1F, 0x00, 0, 0, 0, 0 }, 0);
             foreach ((string folder, string file, byte[] skn, (string, byte[])[] more) in new[] {
                 ("Skin01", "lux_witch", Skn("Body", "Hair"), new[] { ("lux_witch_tx_cm.tex", texture), ("luxloadscreen_1.tex", texture) }),
-                ("Skin08", "lux_skin08", Skn("Body", "Skin08_PetA_Mat"), new (string, byte[])[0]) })
+                ("Skin08", "lux_skin08", Skn("Body", "Skin08_PetA_Mat"), new (string, byte[])[0]),
+                ("Skin02", "lux_spellthief", new byte[8], new (string, byte[])[0]) })
             {
                 Directory.CreateDirectory(Path.Combine(root, folder));
                 File.WriteAllBytes(Path.Combine(root, folder, file + ".skl"), Skl(joints));
