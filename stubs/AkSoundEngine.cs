@@ -7,7 +7,6 @@ using UnityEngine;
 public enum AKRESULT
 {
     AK_Success = 1,
-    AK_Fail = 2,
     AK_FileNotFound = 66
 }
 

@@ -185,21 +185,6 @@ namespace RoR2
         [NonSerialized] private readonly List<KeyValuePair<int, CameraParamsOverrideRequest>> overrides = new List<KeyValuePair<int, CameraParamsOverrideRequest>>();
         [NonSerialized] private int lastId;
 
-        /// <summary>The current override's data, or null without one.</summary>
-        public CharacterCameraParamsData? currentCameraParamsData
-        {
-            get
-            {
-                if (overrides.Count == 0) return null;
-                var best = overrides[0].Value;
-                foreach (var o in overrides)
-                {
-                    if (o.Value.priority > best.priority) best = o.Value;
-                }
-                return best.cameraParamsData;
-            }
-        }
-
         public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
         {
             overrides.Add(new KeyValuePair<int, CameraParamsOverrideRequest>(++lastId, request));

@@ -72,7 +72,6 @@ namespace RoR2
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
-        public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
 
         /// <summary>The radius of the body's own collider (1 without one).</summary>

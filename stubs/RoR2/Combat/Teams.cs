@@ -73,8 +73,7 @@ namespace RoR2
 
     public enum FriendlyFireMode
     {
-        Off,
-        FriendlyFire
+        Off
     }
 
     public static partial class FriendlyFireManager

@@ -26,8 +26,6 @@ namespace RoR2
             }
         }
 
-        public static IReadOnlyList<GameObject> allBodyPrefabs => bodyPrefabs;
-
         /// <summary>Adds a body prefab (one with a CharacterBody); false when invalid or already there.</summary>
         internal static bool Register(GameObject bodyPrefab) => bodyPrefab && bodyPrefab.GetComponent<CharacterBody>() && Catalogs.Add(bodyPrefabs, bodyPrefab);
 
@@ -58,8 +56,6 @@ namespace RoR2
     public static partial class EffectCatalog
     {
         private static readonly List<GameObject> effectPrefabs = new List<GameObject>();
-
-        public static IReadOnlyList<GameObject> allEffectPrefabs => effectPrefabs;
 
         internal static bool Register(GameObject effectPrefab) => effectPrefab && Catalogs.Add(effectPrefabs, effectPrefab);
     }
