@@ -1,6 +1,6 @@
 // Stand-in for RoR2's teams: TeamIndex, TeamComponent (a body's team), TeamFilter (a projectile's
-// team), TeamMask and FriendlyFireManager: plain C#, no game here. Hits on one's own team are
-// refused unless friendly fire is on.
+// team), TeamMask and FriendlyFireManager: plain C#, no game here. Friendly fire is off: hits on
+// one's own team are refused.
 using System;
 using UnityEngine;
 
@@ -71,20 +71,12 @@ namespace RoR2
         }
     }
 
-    public enum FriendlyFireMode
-    {
-        Off
-    }
-
     public static partial class FriendlyFireManager
     {
-        /// <summary>Off: hits on one's own team do nothing. Set by the host.</summary>
-        public static FriendlyFireMode friendlyFireMode = FriendlyFireMode.Off;
-
         public static bool ShouldDirectHitProceed(HealthComponent victim, TeamIndex attackerTeamIndex)
         {
             TeamIndex victimTeam = victim ? TeamComponent.GetObjectTeam(victim.gameObject) : TeamIndex.None;
-            return friendlyFireMode != FriendlyFireMode.Off || victimTeam == TeamIndex.None || victimTeam != attackerTeamIndex;
+            return victimTeam == TeamIndex.None || victimTeam != attackerTeamIndex;
         }
 
         public static bool ShouldSplashHitProceed(HealthComponent victim, TeamIndex attackerTeamIndex) => ShouldDirectHitProceed(victim, attackerTeamIndex);
