@@ -228,10 +228,8 @@ namespace UnityEngine
             Time.Advance();
             Input.BeginFrame();
             Call(null);
-            Time.inFixedStep = true;
             Call("FixedUpdate");
             simulate?.Invoke();
-            Time.inFixedStep = false;
             Call("Update");
             Call("LateUpdate");
             FlushDestroys();
@@ -262,22 +260,17 @@ namespace UnityEngine
     public static class Time
     {
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
-        public static float timeScale { get; set; } = 1f;
         public static float time { get; private set; }
-        public static float deltaTime => fixedDeltaTime * timeScale;
-        public static int frameCount { get; private set; }
-        internal static bool inFixedStep;
+        public static float deltaTime => fixedDeltaTime;
 
         internal static void Advance()
         {
             time += deltaTime;
-            frameCount++;
         }
 
         internal static void Reset()
         {
             time = 0f;
-            frameCount = 0;
         }
     }
 
@@ -285,7 +278,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> toPress = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> toRelease = new HashSet<KeyCode>();
 
@@ -298,11 +290,7 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             down.Clear();
-            up.Clear();
-            foreach (var k in toRelease)
-            {
-                if (held.Remove(k)) up.Add(k);
-            }
+            held.ExceptWith(toRelease);
             foreach (var k in toPress)
             {
                 if (held.Add(k)) down.Add(k);
@@ -315,7 +303,6 @@ namespace UnityEngine
         {
             held.Clear();
             down.Clear();
-            up.Clear();
             toPress.Clear();
             toRelease.Clear();
         }
