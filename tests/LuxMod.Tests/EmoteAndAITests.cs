@@ -35,6 +35,15 @@ namespace LuxMod.Tests
             Assert.IsType<Joke>(Body(g.player));
             g.Move(Vector3.forward, 2);
             Assert.IsType<LuxMain>(Body(g.player));
+            g.Key(KeyCode.Alpha4);
+            g.Run(1, "jump");
+            g.Run(1);
+            Assert.IsType<LuxMain>(Body(g.player));
+            g.Run(60);
+            g.Key(KeyCode.Alpha4);
+            g.Run(1, "utility");
+            g.Run(1);
+            Assert.IsType<LuxMain>(Body(g.player));
 
             g = WithLux();
             LuxConfig.voiceLines.Value = false;
