@@ -18,7 +18,6 @@ public static partial class AkSoundEngine
         public string name;
         public GameObject gameObject;
         public uint playingId;
-        public bool stopped;
     }
 
     /// <summary>Every event posted, in order.</summary>
@@ -45,11 +44,6 @@ public static partial class AkSoundEngine
         return posted.playingId;
     }
 
-    public static void StopPlayingID(uint playingId)
-    {
-        foreach (var e in postedEvents)
-        {
-            if (e.playingId == playingId) e.stopped = true;
-        }
-    }
+    /// <summary>Stops a playing event; nothing plays here, so there is nothing to stop.</summary>
+    public static void StopPlayingID(uint playingId) { }
 }

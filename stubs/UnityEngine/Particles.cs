@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.ParticleSystem, its main module and ParticleSystemRenderer, and for
-// Animator and AnimationClip: plain C#, no Unity here. Particles are plain data: a system records
-// whether it plays; an animator records the states it was told to play.
+// Animator and AnimationClip: plain C#, no Unity here. Particles are plain data: nothing is drawn or
+// simulated; an animator knows its layers and states.
 using System;
 using System.Collections.Generic;
 
@@ -16,12 +16,11 @@ namespace UnityEngine
 
     public struct MinMaxCurve
     {
-        public float constantMin;
         public float constantMax;
 
         public MinMaxCurve(float constant)
         {
-            constantMin = constantMax = constant;
+            constantMax = constant;
         }
 
         public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
@@ -41,24 +40,14 @@ namespace UnityEngine
             public bool startRotation3D;
             public MinMaxCurve startRotationX, startRotationY, startRotationZ;
             public ParticleSystemSimulationSpace simulationSpace;
-            public bool playOnAwake = true;
         }
 
         internal MainData data = new MainData();
-        [NonSerialized] private bool playing;
 
         public MainModule main => new MainModule(this);
 
-        private void OnEnable()
-        {
-            if (data.playOnAwake) playing = true;
-        }
-
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
-        {
-            playing = false;
-            if (withChildren) foreach (var ps in GetComponentsInChildren<ParticleSystem>()) ps.playing = false;
-        }
+        /// <summary>Stops emitting; nothing is emitted here, so there is nothing to stop.</summary>
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { }
 
         public struct MainModule
         {
@@ -139,5 +128,6 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1) => Play(stateHashName, layer);
 
         public void SetFloat(string name, float value) => parameters[name] = value;
+
     }
 }

@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
-
-        public static readonly string[] layerNames = new string[32];
     }
 
     public struct RaycastHit
@@ -291,11 +289,11 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            // UseGlobal follows Unity's default setting, which hits triggers.
+            bool triggers = q != QueryTriggerInteraction.Ignore;
             foreach (var c in Engine.Find<Collider>())
             {
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;

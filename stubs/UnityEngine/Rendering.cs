@@ -110,7 +110,6 @@ namespace UnityEngine
         private Color32[] pixels;
 
         public TextureFormat format { get; }
-        public int mipmapCount { get; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -119,7 +118,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             pixels = new Color32[width * height];
         }
 
@@ -147,15 +145,13 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
 
         /// <summary>pivot is relative (0..1) as in Unity; Sprite.pivot reports it in pixels.</summary>
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite
         {
             texture = texture,
             rect = rect,
             pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-            pixelsPerUnit = pixelsPerUnit,
             name = texture != null ? texture.name : "Sprite",
         };
     }
@@ -166,9 +162,7 @@ namespace UnityEngine
 
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
@@ -210,9 +204,7 @@ namespace UnityEngine
         {
             vertices = new Vector3[0];
             normals = new Vector3[0];
-            tangents = new Vector4[0];
             uv = new Vector2[0];
-            uv2 = new Vector2[0];
             colors = new Color[0];
             boneWeights = new BoneWeight[0];
             submeshes = new[] { new int[0] };

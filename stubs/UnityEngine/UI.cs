@@ -173,7 +173,6 @@ namespace UnityEngine.UI
     public class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
     }
 
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -219,7 +218,6 @@ namespace UnityEngine.UI
     {
         public bool ignoreLayout { get; set; }
         public float preferredWidth { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
     }
 
     public class ContentSizeFitter : UIBehaviour
@@ -248,9 +246,4 @@ namespace UnityEngine.UI
         public int left { get; set; }
         public int right { get; set; }
     }
-}
-
-namespace UnityEngine
-{
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 }

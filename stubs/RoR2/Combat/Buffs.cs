@@ -1,6 +1,7 @@
 // Stand-in for RoR2's BuffDef, BuffIndex, BuffCatalog and the game's own buffs (RoR2Content.Buffs):
-// plain C#, no game here. A buff gets its index when registered or first held by a body; Entangle roots a body
-// and Slow50 halves its speed (CharacterBody computes both).
+// plain C#, no game here. A buff gets its index only when registered (the game's own buffs at their
+// creation); a body ignores a buff without one. Entangle roots a body and Slow50 halves its speed
+// (CharacterBody computes both).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -26,8 +27,7 @@ namespace RoR2
 
         public static BuffDef GetBuffDef(BuffIndex buffIndex) => buffIndex >= 0 && (int)buffIndex < buffDefs.Count ? buffDefs[(int)buffIndex] : null;
 
-        /// <summary>Gives the buff its index; false when it is null or already registered. A body
-        /// registers a buff the first time it holds it.</summary>
+        /// <summary>Gives the buff its index; false when it is null or already registered.</summary>
         public static bool Register(BuffDef buffDef)
         {
             if (!buffDef || GetBuffDef(buffDef.buffIndex) == buffDef) return false;
@@ -50,6 +50,7 @@ namespace RoR2
                 buff.name = name;
                 buff.buffColor = color;
                 buff.isDebuff = true;
+                BuffCatalog.Register(buff);
                 return buff;
             }
         }

@@ -38,9 +38,6 @@ namespace RoR2
         [System.NonSerialized] private readonly List<int> buffCounts = new List<int>();
         [System.NonSerialized] private readonly List<KeyValuePair<BuffDef, float>> timedBuffs = new List<KeyValuePair<BuffDef, float>>();
 
-        /// <summary>Set by the master that spawned this body.</summary>
-        public GameObject masterObject { get; set; }
-
         /// <summary>Setting the level recomputes the stats.</summary>
         public float level
         {
@@ -62,9 +59,6 @@ namespace RoR2
         public float attackSpeed { get; set; }
         public float crit { get; set; }
         public float armor { get; set; }
-
-        /// <summary>0..1, raised by shots and decaying over half a second.</summary>
-        public float spreadBloomAngle { get; private set; }
 
         public bool shouldAim => aimTimer > 0f;
 
@@ -106,7 +100,6 @@ namespace RoR2
         {
             float dt = Time.fixedDeltaTime;
             aimTimer = Mathf.Max(0f, aimTimer - dt);
-            spreadBloomAngle = Mathf.Max(0f, spreadBloomAngle - 2f * dt);
             for (int i = timedBuffs.Count - 1; i >= 0; i--)
             {
                 var timed = timedBuffs[i];
@@ -123,7 +116,8 @@ namespace RoR2
 
         public void SetAimTimer(float duration) => aimTimer = duration;
 
-        public void AddSpreadBloom(float value) => spreadBloomAngle = Mathf.Clamp01(spreadBloomAngle + value);
+        /// <summary>Widens the crosshair; the stand-in has no crosshair to widen.</summary>
+        public void AddSpreadBloom(float value) { }
 
         public bool RollCrit() => Util.CheckRoll(crit);
 
@@ -155,10 +149,10 @@ namespace RoR2
         public void RemoveBuff(BuffDef buffDef) => SetBuffCount(buffDef, Mathf.Max(0, GetBuffCount(buffDef) - 1));
 
         /// <summary>A buff that ends after duration seconds; a non-stacking buff already timed only
-        /// gets the longer of the two timers.</summary>
+        /// gets the longer of the two timers. A buff the catalog has not indexed is ignored.</summary>
         public void AddTimedBuff(BuffDef buffDef, float duration)
         {
-            if (!buffDef) return;
+            if (!buffDef || buffDef.buffIndex == BuffIndex.None) return;
             if (!buffDef.canStack)
             {
                 int i = timedBuffs.FindIndex(t => t.Key == buffDef);
@@ -175,8 +169,7 @@ namespace RoR2
 
         private void SetBuffCount(BuffDef buffDef, int count)
         {
-            if (!buffDef) return;
-            BuffCatalog.Register(buffDef);
+            if (!buffDef || buffDef.buffIndex == BuffIndex.None) return;
             int i = (int)buffDef.buffIndex;
             while (buffCounts.Count <= i) buffCounts.Add(0);
             if (!buffDef.canStack) count = Mathf.Min(count, 1);

@@ -106,15 +106,9 @@ namespace RoR2
 
         public LayerMask mask => intVal >= 0 ? 1 << intVal : 0;
 
-        public static readonly LayerIndex body = Named(8, "Body");
-        public static readonly LayerIndex world = Named(11, "World");
-        public static readonly LayerIndex projectile = Named(13, "Projectile");
-        public static readonly LayerIndex entityPrecise = Named(14, "EntityPrecise");
-
-        private static LayerIndex Named(int layer, string name)
-        {
-            LayerMask.layerNames[layer] = name;
-            return new LayerIndex { intVal = layer };
-        }
+        public static readonly LayerIndex body = new LayerIndex { intVal = 8 };
+        public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
+        public static readonly LayerIndex projectile = new LayerIndex { intVal = 13 };
+        public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 14 };
     }
 }

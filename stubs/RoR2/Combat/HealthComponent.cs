@@ -59,9 +59,6 @@ namespace RoR2
         public void TakeDamage(DamageInfo damageInfo)
         {
             if (!alive || damageInfo == null) return;
-            GameObject attacker = damageInfo.attacker;
-            if (attacker && attacker != gameObject && !FriendlyFireManager.ShouldDirectHitProceed(this, TeamComponent.GetObjectTeam(attacker))) return;
-
             float damage = damageInfo.damage;
             if (damageInfo.crit) damage *= 2f;
             float armor = body ? body.armor : 0f;
@@ -77,7 +74,7 @@ namespace RoR2
             rest -= fromShield;
             health = Mathf.Max(0f, health - rest);
 
-            var report = new DamageReport(damageInfo, this, damage);
+            var report = new DamageReport(damageInfo, this);
             GlobalEventManager.ServerDamageDealt(report);
             if (!alive)
             {
@@ -107,15 +104,12 @@ namespace RoR2
         public readonly DamageInfo damageInfo;
         public readonly CharacterBody attackerBody;
         public readonly CharacterBody victimBody;
-        /// <summary>After crit and armor.</summary>
-        public readonly float damageDealt;
 
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim)
         {
             this.damageInfo = damageInfo;
             attackerBody = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
             victimBody = victim ? victim.body : null;
-            this.damageDealt = damageDealt;
         }
     }
 

@@ -20,7 +20,6 @@ namespace RoR2
         {
             var bodyObject = Instantiate(bodyPrefab, position, rotation);
             body = bodyObject.GetComponent<CharacterBody>();
-            body.masterObject = gameObject;
             var team = bodyObject.GetComponent<TeamComponent>();
             if (team) team.teamIndex = teamIndex;
             return body;

@@ -71,8 +71,7 @@ namespace RoR2.UI
             var buttons = NewRect("ButtonContainer", panel, new Vector2(0.25f, 0f), Vector2.one, Vector2.zero);
             var layout = buttons.gameObject.AddComponent<HorizontalLayoutGroup>();
             layout.spacing = 4f;
-            layout.childAlignment = TextAnchor.MiddleLeft;
-            NewRect("Spacer", buttons, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(0f, 64f)).gameObject.AddComponent<LayoutElement>().flexibleWidth = 1f;
+            NewRect("Spacer", buttons, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(0f, 64f)).gameObject.AddComponent<LayoutElement>();
             var highlight = NewRect("ButtonSelectionHighlight", panel, new Vector2(0.25f, 0.5f), new Vector2(0.25f, 0.5f), new Vector2(72f, 72f));
             highlight.gameObject.AddComponent<Image>();
             highlight.gameObject.AddComponent<Canvas>().overrideSorting = true;
