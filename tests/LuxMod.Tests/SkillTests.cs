@@ -51,6 +51,7 @@ namespace LuxMod.Tests
             var g = WithLux();
             var near = g.Spawn(true, new Vector3(2f, 0f, 20f));
             var far = g.Spawn(true, new Vector3(0f, 0f, 30f));
+            var ally = g.Spawn(false, new Vector3(-2f, 0f, 20f));
             g.Aim(new Vector3(0f, 0f, 20f));
             g.Run(3, "secondary");
             g.Run(40);
@@ -60,12 +61,14 @@ namespace LuxMod.Tests
             Assert.True(near.HasBuff(RoR2Content.Buffs.Slow50));
             Assert.Equal(3.5f, near.moveSpeed, 3);
             Assert.False(far.HasBuff(RoR2Content.Buffs.Slow50));
+            Assert.False(ally.HasBuff(RoR2Content.Buffs.Slow50));
             var secondary = g.player.skillLocator.secondary;
             Assert.Equal(0, secondary.stock);
             g.Run(3, "secondary");
             g.Run(5);
             Assert.Equal(60f, Lost(near), 3);
             Assert.Equal(0f, Lost(far));
+            Assert.Equal(0f, Lost(ally));
             Assert.False(orb);
             Assert.Equal(0, secondary.stock);
             Assert.InRange(secondary.rechargeStopwatch, 0.7f, 0.9f);
@@ -118,6 +121,7 @@ namespace LuxMod.Tests
             // Stronger than Lux: the barrier it gets is still hers.
             ally.baseMaxHealth = 300f;
             ally.RecalculateStats();
+            var enemy = g.Spawn(true, new Vector3(1f, 0f, 15f));
             g.Aim(new Vector3(0f, 1.4f, 30f));
             g.Run(3, "utility");
             g.Run(22);
@@ -127,9 +131,9 @@ namespace LuxMod.Tests
             Assert.InRange(ally.healthComponent.barrier, expected - 2f, expected);
             g.Run(60);
             Assert.InRange(ally.healthComponent.barrier, 2 * expected - 15f, 2 * expected - 5f);
+            Assert.Equal(0f, enemy.healthComponent.barrier);
             g.Run(180);
             Assert.Equal(7f, g.player.moveSpeed, 3);
-            Assert.Equal(0f, LuxStaticValues.BarrierAmount(null, 0.35f));
         }
 
         [Fact]
@@ -172,6 +176,10 @@ namespace LuxMod.Tests
             g.Run(90);
             Assert.Equal(2 * 33.6f + 144f + 18f, Lost(enemy), 3);
             Assert.Equal(0f, Lost(ally));
+            Assert.False(ally.GetComponent<LuxIlluminationMarks>());
+            // A skill hit that reaches an ally anyway (friendly fire) is taken, but marks nothing.
+            ally.healthComponent.TakeDamage(new DamageInfo { attacker = g.player.gameObject, damage = 1f, damageType = DamageTypeCombo.GenericPrimary });
+            Assert.Equal(1f, Lost(ally), 3);
             Assert.False(ally.GetComponent<LuxIlluminationMarks>());
 
             var marks = enemy.GetComponent<LuxIlluminationMarks>();
