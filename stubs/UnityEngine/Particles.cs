@@ -128,6 +128,5 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1) => Play(stateHashName, layer);
 
         public void SetFloat(string name, float value) => parameters[name] = value;
-
     }
 }
