@@ -19,43 +19,6 @@ namespace LuxMod.Survivors.Lux
             // The drivers are added in priority order and the first whose conditions hold is used,
             // so chase, which comes last and has unlimited range, catches whatever the skills
             // leave.
-            AISkillDriver desiredProjectileBarrage = master.AddComponent<AISkillDriver>();
-            desiredProjectileBarrage.customName = "Use Primary Light Binding";
-            desiredProjectileBarrage.skillSlot = SkillSlot.Primary;
-            desiredProjectileBarrage.requiredSkill = null;
-            // Primary is picked even on cooldown, so it is the default attack whenever the enemy
-            // is within 50 and in sight.
-            desiredProjectileBarrage.requireSkillReady = false;
-            desiredProjectileBarrage.requireEquipmentReady = false;
-            // Infinite bounds on both health fractions mean health never rules primary out.
-            desiredProjectileBarrage.minUserHealthFraction = Mathf.NegativeInfinity;
-            desiredProjectileBarrage.maxUserHealthFraction = Mathf.Infinity;
-            desiredProjectileBarrage.minTargetHealthFraction = Mathf.NegativeInfinity;
-            desiredProjectileBarrage.maxTargetHealthFraction = Mathf.Infinity;
-            desiredProjectileBarrage.minDistance = 0f;
-            desiredProjectileBarrage.maxDistance = 50f;
-            desiredProjectileBarrage.selectionRequiresTargetLoS = true;
-            desiredProjectileBarrage.selectionRequiresOnGround = false;
-            desiredProjectileBarrage.selectionRequiresAimTarget = false;
-            // A value of -1 lets a driver be picked any number of times.
-            desiredProjectileBarrage.maxTimesSelected = -1;
-            desiredProjectileBarrage.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            desiredProjectileBarrage.activationRequiresTargetLoS = true;
-            desiredProjectileBarrage.activationRequiresAimTargetLoS = false;
-            desiredProjectileBarrage.activationRequiresAimConfirmation = false;
-            desiredProjectileBarrage.movementType = AISkillDriver.MovementType.StrafeMovetarget;
-            desiredProjectileBarrage.moveInputScale = 1f;
-            desiredProjectileBarrage.aimType = AISkillDriver.AimType.AtCurrentEnemy;
-            desiredProjectileBarrage.ignoreNodeGraph = false;
-            desiredProjectileBarrage.shouldSprint = false;
-            desiredProjectileBarrage.shouldFireEquipment = false;
-            desiredProjectileBarrage.buttonPressType = AISkillDriver.ButtonPressType.Hold;
-            // A value of -1 keeps the AI's usual driver update timer.
-            desiredProjectileBarrage.driverUpdateTimerOverride = -1f;
-            desiredProjectileBarrage.resetCurrentEnemyOnNextDriverSelection = false;
-            desiredProjectileBarrage.noRepeat = false;
-            desiredProjectileBarrage.nextHighPriorityOverride = null;
-
             AISkillDriver desiredDashAway = master.AddComponent<AISkillDriver>();
             desiredDashAway.customName = "Use Secondary Lucent Singularity";
             desiredDashAway.skillSlot = SkillSlot.Secondary;
@@ -117,6 +80,43 @@ namespace LuxMod.Survivors.Lux
             desiredBeam.moveInputScale = 1f;
             desiredBeam.aimType = AISkillDriver.AimType.AtCurrentEnemy;
             desiredBeam.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+
+            AISkillDriver desiredProjectileBarrage = master.AddComponent<AISkillDriver>();
+            desiredProjectileBarrage.customName = "Use Primary Light Binding";
+            desiredProjectileBarrage.skillSlot = SkillSlot.Primary;
+            desiredProjectileBarrage.requiredSkill = null;
+            // Primary is picked even on cooldown and comes after the other skills, so it is the
+            // default attack whenever none of them is ready and the enemy is within 50 and in sight.
+            desiredProjectileBarrage.requireSkillReady = false;
+            desiredProjectileBarrage.requireEquipmentReady = false;
+            // Infinite bounds on both health fractions mean health never rules primary out.
+            desiredProjectileBarrage.minUserHealthFraction = Mathf.NegativeInfinity;
+            desiredProjectileBarrage.maxUserHealthFraction = Mathf.Infinity;
+            desiredProjectileBarrage.minTargetHealthFraction = Mathf.NegativeInfinity;
+            desiredProjectileBarrage.maxTargetHealthFraction = Mathf.Infinity;
+            desiredProjectileBarrage.minDistance = 0f;
+            desiredProjectileBarrage.maxDistance = 50f;
+            desiredProjectileBarrage.selectionRequiresTargetLoS = true;
+            desiredProjectileBarrage.selectionRequiresOnGround = false;
+            desiredProjectileBarrage.selectionRequiresAimTarget = false;
+            // A value of -1 lets a driver be picked any number of times.
+            desiredProjectileBarrage.maxTimesSelected = -1;
+            desiredProjectileBarrage.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            desiredProjectileBarrage.activationRequiresTargetLoS = true;
+            desiredProjectileBarrage.activationRequiresAimTargetLoS = false;
+            desiredProjectileBarrage.activationRequiresAimConfirmation = false;
+            desiredProjectileBarrage.movementType = AISkillDriver.MovementType.StrafeMovetarget;
+            desiredProjectileBarrage.moveInputScale = 1f;
+            desiredProjectileBarrage.aimType = AISkillDriver.AimType.AtCurrentEnemy;
+            desiredProjectileBarrage.ignoreNodeGraph = false;
+            desiredProjectileBarrage.shouldSprint = false;
+            desiredProjectileBarrage.shouldFireEquipment = false;
+            desiredProjectileBarrage.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            // A value of -1 keeps the AI's usual driver update timer.
+            desiredProjectileBarrage.driverUpdateTimerOverride = -1f;
+            desiredProjectileBarrage.resetCurrentEnemyOnNextDriverSelection = false;
+            desiredProjectileBarrage.noRepeat = false;
+            desiredProjectileBarrage.nextHighPriorityOverride = null;
 
             AISkillDriver chaseDriver = master.AddComponent<AISkillDriver>();
             chaseDriver.customName = "Chase";

@@ -77,7 +77,6 @@ namespace LuxMod.Tests
         }
 
         [Theory]
-        [InlineData(30f, false, "Use Primary Light Binding")]
         [InlineData(30f, true, "Use Secondary Lucent Singularity")]
         [InlineData(52f, false, "Use Special Final Spark")]
         [InlineData(80f, false, "Chase")]
@@ -104,6 +103,29 @@ namespace LuxMod.Tests
                 }
             }
             Assert.Equal(driver, chosen);
+        }
+
+        [Fact]
+        public void AIUsesEachReadySkillBeforeFallingBackOnPrimary()
+        {
+            var g = Scene();
+            var target = g.Spawn(false, Vector3.zero);
+            target.baseMaxHealth = 100000f;
+            target.RecalculateStats();
+            var ai = g.SpawnAI(TeamIndex.Monster, new Vector3(0f, 0f, 30f));
+            // At 50% health the barrier qualifies as well.
+            g.Damage(ai, ai.healthComponent.fullHealth / 2f);
+            var brain = Object.FindObjectsOfType<BaseAI>().Single();
+            var chosen = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < 300; i++)
+            {
+                g.Run(1);
+                if (Body(ai) is LuxMain && brain.selectedSkilldriverName != null && !chosen.Contains(brain.selectedSkilldriverName))
+                {
+                    chosen.Add(brain.selectedSkilldriverName);
+                }
+            }
+            Assert.Equal(new[] { "Use Secondary Lucent Singularity", "Use Utility Prismatic Barrier", "Use Special Final Spark", "Use Primary Light Binding" }, chosen);
         }
     }
 }
