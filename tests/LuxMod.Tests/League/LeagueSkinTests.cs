@@ -45,5 +45,31 @@ namespace LuxMod.Tests.League
             Assert.Equal((true, true, false, false), (lobby.Find("LeagueSkin_Skin01_Hair").gameObject.activeSelf, lobby.Find("LeagueSkin_Skin01_Body").gameObject.activeSelf,
                 lobby.Find("LeagueSkin_Skin08_Body").gameObject.activeSelf, lobby.Find("Model").gameObject.activeSelf));
         }
+
+        /// <summary>Stands in for an animation that keys a bone: it writes the pose after Update, before LateUpdate.</summary>
+        private class KeyedBone : MonoBehaviour
+        {
+            public Transform bone;
+            public Quaternion rotation;
+
+            private void Update() => bone.localRotation = rotation;
+        }
+
+        [Fact]
+        public void SpringHairStartsFromThePoseTheAnimationKeys()
+        {
+            var g = Play.WithLux();
+            var model = g.player.GetComponent<ModelLocator>().modelTransform;
+            model.GetComponent<ModelSkinController>().ApplySkin(1);
+            // The springs capture their rest pose on their first frame; the animation starts after.
+            g.Run(2);
+            var hair = model.GetComponentsInChildren<Transform>(true).Single(t => t.name == "LeagueBone_Skin01_Hair_A");
+            var keyed = new GameObject("Animation").AddComponent<KeyedBone>();
+            keyed.bone = hair;
+            keyed.rotation = Quaternion.AngleAxis(90f, Vector3.forward) * hair.localRotation;
+            // The strand swings over to the keyed pose and settles near it, the sway moving it a little.
+            g.Run(60);
+            Assert.True(Quaternion.Angle(hair.localRotation, keyed.rotation) < 10f);
+        }
     }
 }

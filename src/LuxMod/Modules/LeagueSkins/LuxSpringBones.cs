@@ -215,6 +215,20 @@ namespace LuxMod.Modules.LeagueSkins
 
         private void OnEnable() => initialised = false;
 
+        private void Update()
+        {
+            // A paused game leaves the bones as they were.
+            if (Time.deltaTime <= 0f) return;
+            foreach (Point p in points)
+            {
+                // Reset before the animator runs, so a bone it keys takes the animated pose. Without
+                // this reset, the positions written at the end of last frame would be read back as
+                // this frame's rest pose and the strands would creep.
+                p.bone.localPosition = p.restLocalPosition;
+                p.bone.localRotation = p.restLocalRotation;
+            }
+        }
+
         private void LateUpdate()
         {
             if (!built) Build();
@@ -227,14 +241,6 @@ namespace LuxMod.Modules.LeagueSkins
 
             // the animator wrote the chain back onto the model this frame, so build from its pose rather than from
             // last frame's physics output
-            foreach (Point p in points)
-            {
-                // Without this reset, the positions written at the end of last frame would be read
-                // back as this frame's rest pose and the strands would creep.
-                p.bone.localPosition = p.restLocalPosition;
-                p.bone.localRotation = p.restLocalRotation;
-            }
-
             // read back where the animation put each bone, and each segment's length to its parent
             foreach (Point p in points)
             {
