@@ -360,7 +360,7 @@ namespace LuxMod.Survivors.Lux
             //RendererInfos hold the Renderer, material, and some other properties
             CharacterModel.RendererInfo[] defaultRendererinfos = prefabCharacterModel.baseRendererInfos;
 
-            System.Collections.Generic.List<SkinDef> lukSkins = new System.Collections.Generic.List<SkinDef>();
+            System.Collections.Generic.List<SkinDef> skins = new System.Collections.Generic.List<SkinDef>();
 
             //this creates a SkinDef with all default fields
             SkinDef defaultSkin = Modules.Skins.CreateSkinDef("DEFAULT_SKIN",
@@ -371,9 +371,9 @@ namespace LuxMod.Survivors.Lux
 
             // The default skin has to be first, because skin index 0 is the one chosen when no
             // other is picked.
-            lukSkins.Add(defaultSkin);
+            skins.Add(defaultSkin);
 
-            Modules.LeagueSkins.LeagueSkinBuilder.AddSkins(lukSkins, leagueSkins,
+            Modules.LeagueSkins.LeagueSkinBuilder.AddSkins(skins, leagueSkins,
                 prefabCharacterModel.gameObject, new UnityEngine.GameObject[] {
                     mainRenderer != null ? mainRenderer.gameObject : null,
                     staffTransform != null ? staffTransform.gameObject : null },
@@ -381,7 +381,7 @@ namespace LuxMod.Survivors.Lux
 
             // The body and the lobby display get their own arrays of the same skins, so a skin
             // index means the same skin on both.
-            skinController.skins = lukSkins.ToArray();
+            skinController.skins = skins.ToArray();
             if (displayPrefab)
             {
                 ModelSkinController distinguishedController = displayPrefab.GetComponent<ModelSkinController>();
@@ -391,7 +391,7 @@ namespace LuxMod.Survivors.Lux
                 {
                     distinguishedController = displayPrefab.AddComponent<ModelSkinController>();
                 }
-                distinguishedController.skins = lukSkins.ToArray();
+                distinguishedController.skins = skins.ToArray();
             }
         }
 
