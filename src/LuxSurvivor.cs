@@ -384,14 +384,14 @@ namespace LuxMod.Survivors.Lux
             skinController.skins = skins.ToArray();
             if (displayPrefab)
             {
-                ModelSkinController distinguishedController = displayPrefab.GetComponent<ModelSkinController>();
+                ModelSkinController displaySkinController = displayPrefab.GetComponent<ModelSkinController>();
                 // Reuses a controller the display prefab already has, so there is never a second
                 // one on it.
-                if (!distinguishedController)
+                if (!displaySkinController)
                 {
-                    distinguishedController = displayPrefab.AddComponent<ModelSkinController>();
+                    displaySkinController = displayPrefab.AddComponent<ModelSkinController>();
                 }
-                distinguishedController.skins = skins.ToArray();
+                displaySkinController.skins = skins.ToArray();
             }
         }
 
