@@ -599,9 +599,9 @@ namespace LuxMod.Survivors.Lux
 
             SetEffectLifetime(prismaticBarrierShieldEffect);
 
-            var smoked = prismaticBarrierShieldEffect.transform.Find("Ground_glowshadow");
-            if (smoked)
-                smoked.gameObject.AddComponent<Components.LuxSnapToGround>();
+            var groundShadow = prismaticBarrierShieldEffect.transform.Find("Ground_glowshadow");
+            if (groundShadow)
+                groundShadow.gameObject.AddComponent<Components.LuxSnapToGround>();
         }
 
         public static float PrismaticBarrierShieldScale(RoR2.CharacterBody body)
