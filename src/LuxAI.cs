@@ -19,26 +19,26 @@ namespace LuxMod.Survivors.Lux
             // The drivers are added in priority order and the first whose conditions hold is used,
             // so chase, which comes last and has unlimited range, catches whatever the skills
             // leave.
-            AISkillDriver desiredDashAway = master.AddComponent<AISkillDriver>();
-            desiredDashAway.customName = "Use Secondary Lucent Singularity";
-            desiredDashAway.skillSlot = SkillSlot.Secondary;
-            desiredDashAway.requireSkillReady = true;
-            desiredDashAway.minDistance = 0f;
-            desiredDashAway.maxDistance = 50f;
+            AISkillDriver desiredSingularity = master.AddComponent<AISkillDriver>();
+            desiredSingularity.customName = "Use Secondary Lucent Singularity";
+            desiredSingularity.skillSlot = SkillSlot.Secondary;
+            desiredSingularity.requireSkillReady = true;
+            desiredSingularity.minDistance = 0f;
+            desiredSingularity.maxDistance = 50f;
             // No line of sight is needed, so this can be used on an enemy behind cover.
-            desiredDashAway.selectionRequiresTargetLoS = false;
-            desiredDashAway.selectionRequiresOnGround = false;
-            desiredDashAway.selectionRequiresAimTarget = false;
-            desiredDashAway.maxTimesSelected = -1;
-            desiredDashAway.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-            desiredDashAway.activationRequiresTargetLoS = false;
-            desiredDashAway.activationRequiresAimTargetLoS = false;
+            desiredSingularity.selectionRequiresTargetLoS = false;
+            desiredSingularity.selectionRequiresOnGround = false;
+            desiredSingularity.selectionRequiresAimTarget = false;
+            desiredSingularity.maxTimesSelected = -1;
+            desiredSingularity.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+            desiredSingularity.activationRequiresTargetLoS = false;
+            desiredSingularity.activationRequiresAimTargetLoS = false;
             // It fires only once the aim is confirmed on the enemy.
-            desiredDashAway.activationRequiresAimConfirmation = true;
-            desiredDashAway.movementType = AISkillDriver.MovementType.StrafeMovetarget;
-            desiredDashAway.moveInputScale = 1f;
-            desiredDashAway.aimType = AISkillDriver.AimType.AtCurrentEnemy;
-            desiredDashAway.buttonPressType = AISkillDriver.ButtonPressType.Hold;
+            desiredSingularity.activationRequiresAimConfirmation = true;
+            desiredSingularity.movementType = AISkillDriver.MovementType.StrafeMovetarget;
+            desiredSingularity.moveInputScale = 1f;
+            desiredSingularity.aimType = AISkillDriver.AimType.AtCurrentEnemy;
+            desiredSingularity.buttonPressType = AISkillDriver.ButtonPressType.Hold;
 
             AISkillDriver desiredShield = master.AddComponent<AISkillDriver>();
             desiredShield.customName = "Use Utility Prismatic Barrier";
