@@ -796,9 +796,9 @@ namespace LuxMod.Survivors.Lux
             }
 
             var barrierProjectile = prismaticBarrierProjectilePrefab.AddComponent<Components.LuxPrismaticBarrierProjectile>();
-            barrierProjectile.speed = 50f;
-            barrierProjectile.maxDistance = 30f;
-            barrierProjectile.radius = 2.5f;
+            barrierProjectile.speed = LuxStaticValues.prismaticBarrierSpeed;
+            barrierProjectile.maxDistance = LuxStaticValues.prismaticBarrierDistance;
+            barrierProjectile.radius = LuxStaticValues.prismaticBarrierRadius;
             barrierProjectile.barrierFraction = LuxStaticValues.prismaticBarrierFraction;
             barrierProjectile.shieldEffectPrefab = prismaticBarrierShieldEffect;
         }
