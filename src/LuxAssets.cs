@@ -875,12 +875,12 @@ namespace LuxMod.Survivors.Lux
             }
 
             var projectile = lucentSingularityProjectilePrefab.AddComponent<Components.LuxLucentSingularityProjectile>();
-            projectile.speed = 70f;
-            projectile.maxRange = 60f;
-            projectile.hoverHeight = 1.8f;
-            projectile.radius = 6.5f;
-            projectile.zoneDuration = 4f;
-            projectile.slowDuration = 0.5f;
+            projectile.speed = LuxStaticValues.lucentSingularitySpeed;
+            projectile.maxRange = LuxStaticValues.lucentSingularityMaxRange;
+            projectile.hoverHeight = LuxStaticValues.lucentSingularityHoverHeight;
+            projectile.radius = LuxStaticValues.lucentSingularityRadius;
+            projectile.zoneDuration = LuxStaticValues.lucentSingularityZoneDuration;
+            projectile.slowDuration = LuxStaticValues.lucentSingularitySlowDuration;
             projectile.detonationEffectPrefab = lucentSingularityNovaEffect;
             // The nova uses the same scale as the ghost so the detonation visual matches the
             // enlarged orb and zone.
