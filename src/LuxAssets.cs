@@ -901,9 +901,9 @@ namespace LuxMod.Survivors.Lux
                 collider.isTrigger = true;
 
             var simpleMovement = lightBindingProjectilePrefab.GetComponent<RoR2.Projectile.ProjectileSimple>();
-            simpleMovement.desiredForwardSpeed = 80f;
+            simpleMovement.desiredForwardSpeed = LuxStaticValues.lightBindingSpeed;
             // The bolt lasts 1 second at 80 units per second, so its range is about 80 units.
-            simpleMovement.lifetime = 1f;
+            simpleMovement.lifetime = LuxStaticValues.lightBindingLifetime;
             simpleMovement.updateAfterFiring = true;
             simpleMovement.enableVelocityOverLifetime = false;
 
@@ -935,9 +935,9 @@ namespace LuxMod.Survivors.Lux
             }
 
             var projectile = lightBindingProjectilePrefab.AddComponent<Components.LuxLightBindingProjectile>();
-            projectile.radius = 1.2f;
-            projectile.maxTargets = 2;
-            projectile.rootDuration = 1f;
+            projectile.radius = LuxStaticValues.lightBindingRadius;
+            projectile.maxTargets = LuxStaticValues.lightBindingMaxTargets;
+            projectile.rootDuration = LuxStaticValues.lightBindingRootDuration;
             projectile.rootEffectPrefab = lightBindingRootEffect;
             projectile.worldImpactEffectPrefab = lightBindingCastEffect;
         }
