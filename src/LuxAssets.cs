@@ -619,7 +619,7 @@ namespace LuxMod.Survivors.Lux
 
             // Scale is the body height relative to a 1.53 reference height, padded by 15 percent
             // and kept within 0.6 to 8. Example: a 1.53 tall collider gives 1.15.
-            return Mathf.Clamp(height * 1.15f / 1.53f, 0.6f, 8f);
+            return Mathf.Clamp(height * LuxStaticValues.prismaticBarrierShieldHeightFactor / 1.53f, 0.6f, 8f);
         }
 
         private static void CreateLucentSingularityEffects()
@@ -764,7 +764,7 @@ namespace LuxMod.Survivors.Lux
                     var end = Object.Instantiate(wandEnd, spinner.transform);
                     end.name = side > 0f ? "WandEndA" : "WandEndB";
                     end.transform.localPosition = new Vector3(
-                        side * 1.26f, 0f, 0f);
+                        side * LuxStaticValues.prismaticBarrierWandEndOffset, 0f, 0f);
                     end.transform.localRotation = Quaternion.identity;
                 }
 
