@@ -845,7 +845,7 @@ namespace LuxMod.Survivors.Lux
                     _assetBundle.LoadAsset<GameObject>("LuxLucentSingularityZone"), ghost.transform);
                 zone.name = "Zone";
 
-                float sourceScale = 1.25f;
+                float sourceScale = LuxStaticValues.lucentSingularityZoneVisualScale;
                 float bubbleDiameter = 1.8f;
                 // The zone is enlarged by sourceScale about its own origin, so it is raised by the
                 // growth times the bubble diameter to keep its base in place. Example: (1.25 - 1)
