@@ -15,7 +15,7 @@ public class LuxLobbyVoice : MonoBehaviour
 		// Plays on every enable. An empty string plays nothing.
 		if (!string.IsNullOrEmpty(soundString))
 		{
-			Util.PlaySound(soundString, ((Component)this).gameObject);
+			Util.PlaySound(soundString, gameObject);
 		}
 	}
 }
