@@ -57,7 +57,7 @@ namespace LuxMod.Survivors.Lux.Components
                 CameraRigController rig = rigs[i];
                 // Prefers a rig with a local viewer; otherwise falls back to Camera.main, which
                 // may be null.
-                if ((bool)rig && (bool)rig.sceneCam && rig.localUserViewer != null)
+                if (rig && rig.sceneCam && rig.localUserViewer != null)
                 {
                     return rig.sceneCam;
                 }
