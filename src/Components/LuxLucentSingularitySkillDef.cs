@@ -26,10 +26,9 @@ public class LuxLucentSingularitySkillDef : SkillDef
 	{
 		// The tracker is looked up once, when the skill is assigned. If the body has no
 		// LuxSingularityTracker, the skill behaves like a plain SkillDef.
-		LuxSingularityTracker component = ((Component)skillSlot).GetComponent<LuxSingularityTracker>();
 		return new InstanceData
 		{
-			tracker = component
+			tracker = skillSlot.GetComponent<LuxSingularityTracker>()
 		};
 	}
 
@@ -38,7 +37,7 @@ public class LuxLucentSingularitySkillDef : SkillDef
 		LuxSingularityTracker luxSingularityTracker = (skillSlot.skillInstanceData as InstanceData)?.tracker;
 		// The unity null check covers a tracker destroyed after it was cached.
 		// Unity's null check also treats a destroyed tracker as absent.
-		return (object)luxSingularityTracker != null && (bool)luxSingularityTracker && luxSingularityTracker.HasActiveSingularity;
+		return luxSingularityTracker && luxSingularityTracker.HasActiveSingularity;
 	}
 
 	public override bool IsReady([NotNull] GenericSkill skillSlot)
