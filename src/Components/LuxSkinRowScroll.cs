@@ -319,14 +319,13 @@ namespace LuxMod.Survivors.Lux.Components
             handle.sizeDelta = Vector2.zero;
             var grip = handle.gameObject.AddComponent<Image>();
             grip.color = new Color(1f, 0.85f, 0.45f, 0.8f);
-            var bar2 = bar.gameObject.AddComponent<Scrollbar>();
-            bar2.handleRect = handle;
-            bar2.targetGraphic = grip;
-            bar2.direction = Scrollbar.Direction.LeftToRight;
+            var scrollbar = bar.gameObject.AddComponent<Scrollbar>();
+            scrollbar.handleRect = handle;
+            scrollbar.targetGraphic = grip;
+            scrollbar.direction = Scrollbar.Direction.LeftToRight;
             // The scrollbar takes no part in navigation.
-            var navigation = new Navigation { mode = Navigation.Mode.None };
-            bar2.navigation = navigation;
-            scroll.horizontalScrollbar = bar2;
+            scrollbar.navigation = new Navigation { mode = Navigation.Mode.None };
+            scroll.horizontalScrollbar = scrollbar;
             // With AutoHide, the bar disappears whenever the content fits the viewport.
             scroll.horizontalScrollbarVisibility = ScrollRect.ScrollbarVisibility.AutoHide;
 
