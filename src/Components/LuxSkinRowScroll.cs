@@ -371,8 +371,8 @@ namespace LuxMod.Survivors.Lux.Components
                 if (!target) return;
                 // Centers are compared in world space, so differing pivots and sizes don't matter;
                 // the highlight is shifted by the difference.
-                var targetCenter = target.TransformPoint((Vector3)target.rect.center);
-                var ours = highlight.TransformPoint((Vector3)highlight.rect.center);
+                var targetCenter = target.TransformPoint(target.rect.center);
+                var ours = highlight.TransformPoint(highlight.rect.center);
                 highlight.position += targetCenter - ours;
             }
             catch (Exception)
