@@ -28,9 +28,9 @@ namespace LuxMod.Survivors.Lux.Components
                 if (!s) { trails.Add(null); continue; }
                 // The clone has no parent, so its trail points stay in world space and don't move
                 // with this object.
-                var t = Object.Instantiate(s.gameObject, s.transform.position, s.transform.rotation);
-                t.transform.localScale = Vector3.one;
-                var trail = t.GetComponent<TrailRenderer>();
+                var clone = Object.Instantiate(s.gameObject, s.transform.position, s.transform.rotation);
+                clone.transform.localScale = Vector3.one;
+                var trail = clone.GetComponent<TrailRenderer>();
                 // The source's scale is carried over into the clone's width.
                 trail.widthMultiplier = s.widthMultiplier * Mathf.Abs(s.transform.lossyScale.x);
                 trail.enabled = true;
