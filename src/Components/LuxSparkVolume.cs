@@ -69,8 +69,7 @@ namespace LuxMod.Survivors.Lux.Components
                     // Collapse is quadratic. Halfway through, the width is 1 - 0.25 = 0.75.
                     width = 1f - collapse * collapse;
                 }
-                float denom = collapseUntil - holdUntil;
-                tubeAlpha = f < holdUntil ? 1f : Mathf.Clamp01(1f - (f - holdUntil) / denom);
+                tubeAlpha = f < holdUntil ? 1f : Mathf.Clamp01(1f - (f - holdUntil) / (collapseUntil - holdUntil));
                 // Once fired, the balls follow the tube width and no longer the charge.
                 ballScale = Mathf.Max(width * 1.2f, 0f);
                 ballAlpha = tubeAlpha;
