@@ -112,7 +112,7 @@ namespace LuxMod.Modules.LeagueSkins
             {
                 chainBones[i] = chain[i].bone;
                 chainParents[i] = chain[i].parent;
-                chainKinds[i] = (int)chain[i].kind;
+                chainKinds[i] = chain[i].kind;
             }
             modelRoot = model;
 
