@@ -302,8 +302,8 @@ namespace LuxMod.Modules.LeagueSkins
 
                 // the bone may drift from its rest by up to twice its length, less the stiffer it is
                 float maxDrift = p.length * (1f - s.stiffness) * 2f;
-                Vector3 drift2 = p.position - p.restWorld;
-                if (drift2.magnitude > maxDrift) p.position = p.restWorld + drift2.normalized * maxDrift;
+                Vector3 fromRest = p.position - p.restWorld;
+                if (fromRest.magnitude > maxDrift) p.position = p.restWorld + fromRest.normalized * maxDrift;
 
                 Collide(p, i);
 
@@ -368,10 +368,10 @@ namespace LuxMod.Modules.LeagueSkins
         private static Vector3 Closest(Vector3 a, Vector3 b, Vector3 point)
         {
             Vector3 line = b - a;
-            float length = line.sqrMagnitude;
+            float lengthSquared = line.sqrMagnitude;
             // A zero-length segment returns a, which is how the hip and head capsules act as
             // spheres.
-            float t = length > 1e-8f ? Mathf.Clamp01(Vector3.Dot(point - a, line) / length) : 0f;
+            float t = lengthSquared > 1e-8f ? Mathf.Clamp01(Vector3.Dot(point - a, line) / lengthSquared) : 0f;
             return a + line * t;
         }
     }
