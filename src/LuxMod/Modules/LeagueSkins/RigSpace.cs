@@ -71,11 +71,11 @@ namespace LuxMod.Modules.LeagueSkins {
                 // Re-expresses another renderer's bindposes in the body renderer's space, so all
                 // stored bindposes share one frame.
                 Matrix4x4 toBody = renderer.transform.worldToLocalMatrix * bodyRenderer.transform.localToWorldMatrix;
-                Transform[] paintBones = renderer.bones;
-                Matrix4x4[] paintBindposes = renderer.sharedMesh.bindposes;
-                for (int i = 0; i < paintBones.Length && i < paintBindposes.Length; i++) {
-                    if (paintBones[i] && !rig.bindposes.ContainsKey(paintBones[i])) {
-                        rig.bindposes[paintBones[i]] = paintBindposes[i] * toBody;
+                Transform[] rendererBones = renderer.bones;
+                Matrix4x4[] rendererBindposes = renderer.sharedMesh.bindposes;
+                for (int i = 0; i < rendererBones.Length && i < rendererBindposes.Length; i++) {
+                    if (rendererBones[i] && !rig.bindposes.ContainsKey(rendererBones[i])) {
+                        rig.bindposes[rendererBones[i]] = rendererBindposes[i] * toBody;
                     }
                 }
             }
