@@ -67,11 +67,11 @@ namespace LuxMod.Modules.LeagueSkins {
                     if (weight <= 0f || index >= baseSkeleton.influences.Length) {
                         continue;
                     }
-                    int palette = baseSkeleton.influences[index];
-                    if (palette >= baseSkeleton.names.Length) {
+                    int joint = baseSkeleton.influences[index];
+                    if (joint >= baseSkeleton.names.Length) {
                         continue;
                     }
-                    string jointName = baseSkeleton.names[palette];
+                    string jointName = baseSkeleton.names[joint];
                     if (IsIgnored(jointName)) {
                         continue;
                     }
