@@ -226,14 +226,14 @@ namespace LuxMod.Modules.LeagueSkins {
         private static LeagueSkinDefinition Skin(int id, string displayName, string file, string defaultTexture, Dictionary<string, string> partTextures, params string[] hiddenParts) {
             // The two-digit folder number, e.g. 7 becomes "07", forms the folder, icon folder and
             // name token; the icon file uses the plain number.
-            string folder = id.ToString("00");
+            string folderNumber = id.ToString("00");
             return new LeagueSkinDefinition {
-                folder = "Skin" + folder,
+                folder = "Skin" + folderNumber,
                 meshFile = file + ".skn",
                 skeletonFile = file + ".skl",
-                nameToken = "LUX_LUX_LEAGUE_SKIN" + folder + "_NAME",
+                nameToken = "LUX_LUX_LEAGUE_SKIN" + folderNumber + "_NAME",
                 displayName = displayName,
-                iconFolder = "Skin" + folder,
+                iconFolder = "Skin" + folderNumber,
                 iconTexture = "luxloadscreen_" + id + ".tex",
                 defaultTexture = defaultTexture,
                 partTextures = partTextures ?? new Dictionary<string, string>(),
