@@ -770,15 +770,15 @@ namespace LuxMod.Modules.LeagueSkins
 
                 int p = parentOf[j];
                 bool underDynamic = p >= 0 && dynamic[p];
-                Transform mBone = underDynamic ? bones[p] : jointTargets[j];
+                Transform parentBone = underDynamic ? bones[p] : jointTargets[j];
                 // A chain root is placed in its target bone's local space through that bone's
                 // bindpose. A child only needs its offset from the parent's rest point, because
                 // dynamic bones carry no rotation; their bindpose is a pure translation.
                 Matrix4x4 local = underDynamic ? Matrix4x4.Translate(world - restWorld[p])
-                    : rig.Bindpose(mBone) * Matrix4x4.Translate(world);
+                    : rig.Bindpose(parentBone) * Matrix4x4.Translate(world);
 
                 string boneName = "LeagueBone_" + definition.folder + "_" + skeleton.names[j];
-                Transform bone = NewBone(boneName, mBone, local);
+                Transform bone = NewBone(boneName, parentBone, local);
                 bones[j] = bone;
                 // The bindpose is the inverse of the bone's rest placement in renderer space. It
                 // is a plain translation to match the rotation-free bone, so skinning leaves a
@@ -794,16 +794,16 @@ namespace LuxMod.Modules.LeagueSkins
 
                 if (withDisplay)
                 {
-                    Transform dMBone;
+                    Transform displayParentBone;
                     if (underDynamic)
                     {
-                        dMBone = dBones[p];
+                        displayParentBone = dBones[p];
                     }
                     else
                     {
-                        dMBone = displayBones.TryGetValue(mBone.name, out Transform t) ? t : null;
+                        displayParentBone = displayBones.TryGetValue(parentBone.name, out Transform t) ? t : null;
                         // Without a matching display bone the display chain is dropped; the body keeps its own.
-                        if (!dMBone)
+                        if (!displayParentBone)
                         {
                             withDisplay = false;
                             // Skips only the display half for this joint. The body bone above has
@@ -811,7 +811,7 @@ namespace LuxMod.Modules.LeagueSkins
                             continue;
                         }
                     }
-                    Transform dBone = NewBone(boneName, dMBone, local);
+                    Transform dBone = NewBone(boneName, displayParentBone, local);
                     dBones[j] = dBone;
                     displayBones[boneName] = dBone;
                     // The parent index reuses bodyIndex, which matches display indices only while
