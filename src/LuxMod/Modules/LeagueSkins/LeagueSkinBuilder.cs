@@ -440,7 +440,7 @@ namespace LuxMod.Modules.LeagueSkins
 
             // Each skin joint follows the base rig bone of its nearest mapped ancestor.  The weapon and its
             // chain ride the carried-weapon bone.  Joints that map nowhere follow the fallback bone.
-            SkinFit skin = FitSkin(skeleton, newRig);
+            SkinFit fit = FitSkin(skeleton, newRig);
             Transform[] jointTargets = new Transform[count];
             Matrix4x4[] jointMatrices = new Matrix4x4[count];
             bool[] jointIsExtra = new bool[count];
@@ -453,9 +453,9 @@ namespace LuxMod.Modules.LeagueSkins
             int center = skeleton.index.TryGetValue("Weapon", out int weaponJoint) ? weaponJoint
                 : skeleton.index.TryGetValue(WeaponCenterBone, out int centerJoint) ? centerJoint
                 : skeleton.index.TryGetValue(WeaponBone, out int weaponBone) ? weaponBone : -1;
-            Vector3 skinCenter = center >= 0 ? Position(skeleton.rest[center]) : skin.skinCenter;
+            Vector3 skinCenter = center >= 0 ? Position(skeleton.rest[center]) : fit.skinCenter;
             Vector3 baseCenter = baseSkeleton.index.TryGetValue(WeaponCenterBone, out int baseCenterJoint)
-                ? Position(baseSkeleton.rest[baseCenterJoint]) : skin.baseCenter;
+                ? Position(baseSkeleton.rest[baseCenterJoint]) : fit.baseCenter;
 
             for (int j = 0; j < count; j++)
             {
@@ -509,8 +509,8 @@ namespace LuxMod.Modules.LeagueSkins
                         }
                         else
                         {
-                            skinPoint = skin.skinCenter;
-                            basePoint = skin.baseCenter;
+                            skinPoint = fit.skinCenter;
+                            basePoint = fit.baseCenter;
                         }
                     }
                     else
@@ -518,8 +518,8 @@ namespace LuxMod.Modules.LeagueSkins
                         // Nothing similarly named; its weights are transferred from the base mesh instead.
                         jointTargets[j] = fallback;
                         jointIsExtra[j] = true;
-                        skinPoint = skin.skinCenter;
-                        basePoint = skin.baseCenter;
+                        skinPoint = fit.skinCenter;
+                        basePoint = fit.baseCenter;
                     }
                 }
 
@@ -528,7 +528,7 @@ namespace LuxMod.Modules.LeagueSkins
                 // the matching base rest position, then convert League space to the renderer's.
                 // For example, with scale 0.5, skinPoint (0,2,0) and basePoint (0,1,0), a skin
                 // point at (0,4,0) lands at (0,2,0) before leagueToRenderer.
-                jointMatrices[j] = rig.leagueToRenderer * Matrix4x4.Translate(basePoint) * skin.linear * Matrix4x4.Translate(-skinPoint);
+                jointMatrices[j] = rig.leagueToRenderer * Matrix4x4.Translate(basePoint) * fit.linear * Matrix4x4.Translate(-skinPoint);
             }
 
             // Only extra joints of hair or cloth chains stay extra; the others simply ride their target bone.
