@@ -55,7 +55,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
             Util.PlaySound("Play_Lux_sfx_LightBinding_OnCast", base.gameObject);
             // The cast effect is spawned locally on every client (transmit false), while the
             // projectile is only fired by the authority.
-            if ((bool)LuxAssets.lightBindingCastEffect)
+            if (LuxAssets.lightBindingCastEffect)
             {
                 Transform muzzle = FindModelChild(MuzzleName);
                 EffectManager.SpawnEffect(LuxAssets.lightBindingCastEffect, new EffectData

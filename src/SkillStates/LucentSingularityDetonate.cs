@@ -21,7 +21,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
             {
                 LuxSingularityTracker tracker = GetComponent<LuxSingularityTracker>();
                 // With no tracker on the body, the state just times out and nothing is set off.
-                if ((bool)tracker)
+                if (tracker)
                 {
                     tracker.DetonateAll();
                 }

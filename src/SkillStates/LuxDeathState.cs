@@ -14,7 +14,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
 		{
 			base.OnEnter();
 			// Without the motor the body no longer gets moved while the clip plays.
-			if ((bool)base.characterMotor)
+			if (base.characterMotor)
 			{
 				base.characterMotor.enabled = false;
 			}

@@ -51,7 +51,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
             Util.PlaySound("Play_Lux_sfx_PrismaticWave_OnCast", base.gameObject);
             Util.PlaySound("Play_Lux_vo_Spell3DWCast", base.gameObject);
 
-            if ((bool)LuxAssets.prismaticBarrierShieldEffect)
+            if (LuxAssets.prismaticBarrierShieldEffect)
             {
                 EffectData shieldData = new EffectData
                 {
@@ -75,7 +75,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
                 return;
             }
 
-            if ((bool)healthComponent)
+            if (healthComponent)
             {
                 // Barrier is a fraction of full combined health, so it scales with health and
                 // shield.

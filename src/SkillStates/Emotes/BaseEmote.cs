@@ -68,7 +68,7 @@ namespace LuxMod.Survivors.Lux.SkillStates.Emotes
             }
 
             // Camera ease the moment the animation takes over.
-            if ((bool)cameraTargetParams)
+            if (cameraTargetParams)
             {
                 cameraHandle = cameraTargetParams.AddParamsOverride(
                     new CameraTargetParams.CameraParamsOverrideRequest
@@ -82,7 +82,7 @@ namespace LuxMod.Survivors.Lux.SkillStates.Emotes
 
         public override void OnExit()
         {
-            if ((bool)cameraTargetParams)
+            if (cameraTargetParams)
             {
                 // The override handle is removed on exit, so the camera eases back over 0.2s.
                 cameraTargetParams.RemoveParamsOverride(cameraHandle, 0.2f);
@@ -187,11 +187,11 @@ namespace LuxMod.Survivors.Lux.SkillStates.Emotes
         // isn't found.
         private float ClipLength()
         {
-            if ((bool)animator && (bool)animator.runtimeAnimatorController)
+            if (animator && animator.runtimeAnimatorController)
             {
                 foreach (AnimationClip clip in animator.runtimeAnimatorController.animationClips)
                 {
-                    if ((bool)clip && clip.name == clipName)
+                    if (clip && clip.name == clipName)
                     {
                         return clip.length;
                     }
