@@ -76,7 +76,7 @@ namespace LuxMod.Modules
             T skillDef = ScriptableObject.CreateInstance<T>();
 
             skillDef.skillName = skillDefInfo.skillName;
-            (skillDef as ScriptableObject).name = skillDefInfo.skillName;
+            skillDef.name = skillDefInfo.skillName;
             skillDef.skillNameToken = skillDefInfo.skillNameToken;
             skillDef.skillDescriptionToken = skillDefInfo.skillDescriptionToken;
             skillDef.icon = skillDefInfo.skillIcon;
