@@ -14,20 +14,20 @@ namespace UnityEngine
 
     public enum ParticleSystemRenderSpace { View, World, Local, Facing, Velocity }
 
-    public struct MinMaxCurve
-    {
-        public float constantMax;
-
-        public MinMaxCurve(float constant)
-        {
-            constantMax = constant;
-        }
-
-        public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-    }
-
     public class ParticleSystem : Component
     {
+        public struct MinMaxCurve
+        {
+            public float constantMax;
+
+            public MinMaxCurve(float constant)
+            {
+                constantMax = constant;
+            }
+
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
         [Serializable]
         internal class MainData
         {
