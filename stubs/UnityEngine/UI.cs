@@ -77,6 +77,12 @@ namespace UnityEngine
             return d;
         }
     }
+
+    public class RectOffset
+    {
+        public int left { get; set; }
+        public int right { get; set; }
+    }
 }
 
 namespace UnityEngine.EventSystems
@@ -239,11 +245,5 @@ namespace UnityEngine.UI
             }
             layout.Arrange();
         }
-    }
-
-    public class RectOffset
-    {
-        public int left { get; set; }
-        public int right { get; set; }
     }
 }
