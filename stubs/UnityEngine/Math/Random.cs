@@ -15,8 +15,7 @@ namespace UnityEngine
         // Both ends inclusive.
         public static float Range(float minInclusive, float maxInclusive)
         {
-            float t = NextFloat01();
-            return minInclusive + (maxInclusive - minInclusive) * t;
+            return minInclusive + (maxInclusive - minInclusive) * NextFloat01();
         }
     }
 }
