@@ -13,8 +13,7 @@ namespace RoR2
         public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
         {
             if (!effectPrefab || effectData == null) return;
-            var instance = Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
-            var effect = instance.GetComponent<EffectComponent>();
+            var effect = Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation).GetComponent<EffectComponent>();
             if (effect) effect.Apply(effectData.Clone());
         }
     }

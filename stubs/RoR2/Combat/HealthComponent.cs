@@ -74,8 +74,7 @@ namespace RoR2
             rest -= fromShield;
             health = Mathf.Max(0f, health - rest);
 
-            var report = new DamageReport(damageInfo, this);
-            GlobalEventManager.ServerDamageDealt(report);
+            GlobalEventManager.ServerDamageDealt(new DamageReport(damageInfo, this));
             if (!alive)
             {
                 var death = GetComponent<CharacterDeathBehavior>();
