@@ -220,8 +220,8 @@ namespace LuxMod.Survivors.Lux
             var host = new GameObject("SparkVolume");
             host.transform.SetParent(beam.transform, false);
             var volume = host.AddComponent<Components.LuxSparkVolume>();
-            volume.chargeDuration = 1f;
-            volume.length = 600f;
+            volume.chargeDuration = LuxStaticValues.finalSparkChargeDuration;
+            volume.length = LuxStaticValues.finalSparkRange;
 
             // Each tube sets a main texture or a multiply texture, with its tiling, scroll speed,
             // face power, boost and volume mode. The tube order must match the diameter and color

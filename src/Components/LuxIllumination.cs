@@ -88,7 +88,7 @@ namespace LuxMod.Survivors.Lux.Components
         private static void ApplyMark(CharacterBody attacker, CharacterBody victim, LuxIlluminationMarks marks, DamageSource source)
         {
             // 6 seconds, the same as the mark visual's lifetime.
-            marks.Set(attacker.gameObject, source, 6f);
+            marks.Set(attacker.gameObject, source, LuxStaticValues.illuminationDuration);
 
             if (LuxAssets.illuminationMarkEffect)
             {

@@ -71,7 +71,7 @@ namespace LuxMod.Survivors.Lux.Components
             }
 
             // Matches the 6-second mark on the server.
-            if (age >= 6f)
+            if (age >= LuxStaticValues.illuminationDuration)
                 Destroy(gameObject);
         }
 

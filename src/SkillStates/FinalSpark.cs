@@ -15,8 +15,8 @@ namespace LuxMod.Survivors.Lux.SkillStates
     /// </summary>
     public class FinalSpark : BaseSkillState
     {
-		public static float ChargeDuration = 1f;
-		public static float RecoveryDuration = 0.6f;
+		public static float ChargeDuration = LuxStaticValues.finalSparkChargeDuration;
+		public static float RecoveryDuration = LuxStaticValues.finalSparkRecoveryDuration;
 		public static string MuzzleName = "Muzzle";
 
 		// The beam is world-space and fires straight down the cast ray from a point just in
@@ -52,7 +52,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
 			{
 				// Saved so OnExit can put back whatever penalty was in force before the cast.
 				previousWalkPenalty = characterMotor.walkSpeedPenaltyCoefficient;
-				characterMotor.walkSpeedPenaltyCoefficient = 0.2f;
+				characterMotor.walkSpeedPenaltyCoefficient = LuxStaticValues.finalSparkMoveSpeedMultiplier;
 			}
 
 			SpawnLocalEffects();
@@ -138,10 +138,10 @@ namespace LuxMod.Survivors.Lux.SkillStates
 			}
 
 			Vector3 start = BeamStart();
-			Vector3 end = beamRay.GetPoint(600f);
+			Vector3 end = beamRay.GetPoint(LuxStaticValues.finalSparkRange);
 			RaycastHit hit;
 			// Only world geometry stops the warning line; characters do not shorten it.
-			if (Physics.Raycast(beamRay, out hit, 600f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+			if (Physics.Raycast(beamRay, out hit, LuxStaticValues.finalSparkRange, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
 			{
 				end = hit.point;
 			}
@@ -169,7 +169,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
 				}
 				width = warningOn ? 1f : 0f;
 			}
-			width *= 0.5f;
+			width *= LuxStaticValues.finalSparkWarningWidth;
 			warningLine.startWidth = width;
 			warningLine.endWidth = width;
 		}
@@ -264,11 +264,11 @@ namespace LuxMod.Survivors.Lux.SkillStates
 				maxSpread = 0f,
 				bulletCount = 1U,
 				damage = LuxStaticValues.finalSparkDamageCoefficient * damageStat,
-				force = 1500f,
+				force = LuxStaticValues.finalSparkForce,
 				falloffModel = BulletAttack.FalloffModel.None,
-				maxDistance = 600f,
+				maxDistance = LuxStaticValues.finalSparkRange,
 				// Broad sweep: the beam reads as a ~6m fan at the target so it actually hits.
-				radius = 3f,
+				radius = LuxStaticValues.finalSparkRadius,
 				smartCollision = true
 			};
 			// An empty stopper mask lets the shot pass through everything along its full 600m.

@@ -13,7 +13,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
     /// </summary>
     public class LightBinding : BaseSkillState
     {
-		public static float BaseDuration = 0.75f;
+		public static float BaseDuration = LuxStaticValues.lightBindingBaseDuration;
 		public static float FireTimeFraction = 0.3f;
 		public static string MuzzleName = "Muzzle";
 
@@ -77,7 +77,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
                     rotation = Util.QuaternionSafeLookRotation(aimRay.direction),
                     owner = base.gameObject,
                     damage = LuxStaticValues.lightBindingDamageCoefficient * damageStat,
-                    force = 200f,
+                    force = LuxStaticValues.lightBindingForce,
                     crit = RollCrit(),
                     damageColorIndex = DamageColorIndex.Default,
                     damageTypeOverride = DamageTypeCombo.GenericPrimary

@@ -13,7 +13,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
     /// </summary>
     public class LucentSingularity : BaseSkillState
     {
-		public static float BaseDuration = 0.5f;
+		public static float BaseDuration = LuxStaticValues.lucentSingularityBaseDuration;
 		public static float FireTimeFraction = 0.35f;
 
 
@@ -66,7 +66,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
                 rotation = Util.QuaternionSafeLookRotation(aimRay.direction),
                 owner = base.gameObject,
                 damage = LuxStaticValues.lucentSingularityDamageCoefficient * damageStat,
-                force = 400f,
+                force = LuxStaticValues.lucentSingularityForce,
                 crit = RollCrit(),
                 damageColorIndex = DamageColorIndex.Default,
                 damageTypeOverride = DamageTypeCombo.GenericSecondary

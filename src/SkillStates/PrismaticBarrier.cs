@@ -12,7 +12,7 @@ namespace LuxMod.Survivors.Lux.SkillStates
     /// </summary>
     public class PrismaticBarrier : BaseSkillState
     {
-		public static float BaseDuration = 0.5f;
+		public static float BaseDuration = LuxStaticValues.prismaticBarrierBaseDuration;
 		public static float FireTimeFraction = 0.3f;
 
 
