@@ -19,7 +19,7 @@ namespace LuxMod
             instance = this;
 
             // The sound bank ships in SoundBanks/ next to the dll; it holds the Play_Lux_* events.
-            AkSoundEngine.LoadBank(Path.Combine(Path.GetDirectoryName(Info.Location), "SoundBanks", "LuxSoundbank.bnk"));
+            AkSoundEngine.LoadBank(Path.Combine(Path.GetDirectoryName(Info.Location), "SoundBanks", "LuxSoundbank.bnk"), out _);
 
             new LuxSurvivor().Initialize();
         }

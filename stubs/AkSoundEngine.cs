@@ -26,12 +26,14 @@ public static partial class AkSoundEngine
     private static readonly List<string> banks = new List<string>();
     private static uint lastPlayingId;
 
-    /// <summary>Loads the bank file at bankPath; AK_FileNotFound when there is none.</summary>
-    public static AKRESULT LoadBank(string bankPath)
+    /// <summary>Loads the bank file at bankPath and gives its id; AK_FileNotFound when there is none.</summary>
+    public static AKRESULT LoadBank(string bankPath, out uint bankId)
     {
+        bankId = 0;
         if (string.IsNullOrEmpty(bankPath) || !File.Exists(bankPath)) return AKRESULT.AK_FileNotFound;
         string full = Path.GetFullPath(bankPath);
         if (!banks.Contains(full)) banks.Add(full);
+        bankId = (uint)banks.IndexOf(full) + 1;
         return AKRESULT.AK_Success;
     }
 
