@@ -189,7 +189,7 @@ namespace LuxMod.Survivors.Lux
             AddSecondarySkills();
 
             //add utility skill
-            AddUtiitySkills();
+            AddUtilitySkills();
 
             //add special skill
             AddSpecialSkills();
@@ -275,7 +275,7 @@ namespace LuxMod.Survivors.Lux
             Skills.AddSecondarySkills(bodyPrefab, secondarySkillDef);
         }
 
-        private void AddUtiitySkills()
+        private void AddUtilitySkills()
         {
             Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Utility);
 
